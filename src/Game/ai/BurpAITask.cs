@@ -1,0 +1,8 @@
+using Godot;
+using ZallaRo;
+
+namespace Game.ai;
+
+public partial class BurpAITask : AITask
+{
+}

@@ -1,0 +1,8 @@
+using ZallaRo;
+
+namespace Game.scenes.main.ai.fly_movement_random;
+
+public partial class FlyMovementRandomAITask : AITask
+{
+    
+}

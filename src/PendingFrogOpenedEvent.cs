@@ -1,0 +1,8 @@
+using Game.scenes.entities;
+using Game.scripts;
+
+/// <summary>
+/// Empty event; listeners cannot tell which pending frog was opened.
+/// </summary>
+public class PendingFrogOpenedEvent : IGameEvent{
+}
