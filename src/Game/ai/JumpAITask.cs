@@ -1,4 +1,3 @@
-using Game.physics;
 using Game.scenes.@global;
 using Godot;
 using ZallaRo;

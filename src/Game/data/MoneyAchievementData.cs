@@ -1,4 +1,3 @@
-using Game.scenes.ui.menu.hud;
 using Godot;
 using Game.scenes.global;
 

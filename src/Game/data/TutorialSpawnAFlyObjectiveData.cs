@@ -1,6 +1,5 @@
 using Game.scenes.main;
 using Game.scenes.main.entities;
-using Game.scenes.main.ui;
 using Game.scenes.@global;
 using Godot;
 

@@ -1,4 +1,4 @@
-using Godot;
+using Godot; using GodotUtilities;
 using Game.scenes.entities;
 using Game.scenes.main.entities;
 
@@ -15,7 +15,7 @@ public partial class DamageGiverComponent : Area2D
 
     public override void _Ready()
     {
-        WireNodes();
+        this.WireNodes();
 
         // Starts disabled; the change is deferred, so detection stops from the next physics step
         // rather than immediately.

@@ -1,4 +1,4 @@
-using Godot;
+using Godot; using GodotUtilities;
 
 namespace Game.scenes.effects;
 
@@ -11,7 +11,7 @@ public partial class HitEffect : Node2D
 
 	public override void _Ready()
 	{
-		WireNodes();
+		this.WireNodes();
 
 		AnimationPlayer.Play("Hit");
 

@@ -1,4 +1,4 @@
-using Godot;
+using Godot; using GodotUtilities;
 using Godot.Collections;
 using Game.data;
 using Array = Godot.Collections.Array;
@@ -20,7 +20,7 @@ public partial class SparkleEffect : Node2D
 		// before the effect enters the tree.
 		if (what == NotificationSceneInstantiated)
 		{
-			WireNodes();
+			this.WireNodes();
 		}
 	}
 

@@ -61,7 +61,7 @@ public partial class FlyEntity : Area2D
     public void Destroy()
     {
         // The spawn tween is disposed so it stops touching the sprite of a freed fly.
-        Tween.DisposeProperly();
+        GlobalTweenFactory.DisposeProperly(Tween);
         AITaskRunnerComponent.ForceEndTask();
         QueueFree();
     }

@@ -1,4 +1,4 @@
-using Godot;
+using Godot; using Game.data;
 using Game.scenes.effects;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 namespace Game.scenes.@global;
 
 using System.Collections.Generic;
-using Game.data;
+using global::Game.data;
 using Godot;
 using ZaldaRix;
 using ZallaRo;

@@ -1,4 +1,3 @@
-using Game.globalscripts.saveload.save;
 using Game.scenes.global.audio;
 using Game.scenes.global.audio.frog;
 using Godot;

@@ -34,7 +34,7 @@ public partial class CameraControl : Node2D
 
     public void SetZoomLevelClose()
     {
-        ZoomTween.DisposeProperlyIfRunning();
+        GlobalTweenFactory.DisposeProperlyIfRunning(ZoomTween);
         ZoomTween = GlobalTweenFactory.Create();
         ZoomTween.TweenProperty(GameCamera, "zoom", new Vector2(0.7f, 0.7f), 0.4f).SetTrans(Tween.TransitionType.Linear);
     }
@@ -44,7 +44,7 @@ public partial class CameraControl : Node2D
         // Moving to the origin happens at once, while only the zoom eases back over 0.4 seconds.
         GlobalPosition = Vector2.Zero;
         // Stopping the running tween first keeps an earlier zoom from fighting the new one.
-        ZoomTween.DisposeProperlyIfRunning();
+        GlobalTweenFactory.DisposeProperlyIfRunning(ZoomTween);
         ZoomTween = GlobalTweenFactory.Create();
         ZoomTween.TweenProperty(GameCamera, "zoom", new Vector2(0.5f, 0.5f), 0.4f).SetTrans(Tween.TransitionType.Linear);
     }

@@ -1,4 +1,3 @@
-using Game.libraries;
 using Game.scripts.Save;
 using Godot;
 using GodotUtilities;

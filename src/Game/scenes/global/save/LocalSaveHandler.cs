@@ -1,4 +1,3 @@
-using Game.libraries;
 using Godot;
 using GodotUtilities;
 using System.IO;

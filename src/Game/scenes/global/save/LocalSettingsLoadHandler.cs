@@ -20,13 +20,13 @@ public partial class LocalSettingsLoadHandler : Node
     {
         // A missing file still signals completion, so anything waiting on settings continues with
         // the settings already held.
-        if (!FileAccess.FileExists("user://settings_save_game.save"))
+        if (!Godot.FileAccess.FileExists("user://settings_save_game.save"))
         {
             EmitSignal(SignalName.LocalSettingsLoadComplete);
             return; // Error! We don't have a save to load.
         }
         
-        FileAccess saveGame = FileAccess.Open("user://settings_save_game.save", FileAccess.ModeFlags.Read);
+        Godot.FileAccess saveGame = Godot.FileAccess.Open("user://settings_save_game.save", Godot.FileAccess.ModeFlags.Read);
         string saveGameString = saveGame.GetAsText();
 
         DataContractJsonSerializer ser = new(typeof(SettingsSaveData));

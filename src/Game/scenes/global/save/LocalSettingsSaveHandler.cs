@@ -28,7 +28,7 @@ public partial class LocalSettingsSaveHandler : Node
             StreamReader sr = new(ms);
             
             // Write mode replaces any earlier file.
-            using var saveGame = FileAccess.Open("user://settings_save_game.save", FileAccess.ModeFlags.Write);
+            using var saveGame = Godot.FileAccess.Open("user://settings_save_game.save", Godot.FileAccess.ModeFlags.Write);
             saveGame.StoreString(sr.ReadToEnd());
             saveGame.Close();
         }

@@ -38,6 +38,6 @@ public partial class PendingFrogIcon : MarginContainer
 
     void Finished()
     {
-        Tween.DisposeProperly();
+        GlobalTweenFactory.DisposeProperly(Tween);
     }
 }

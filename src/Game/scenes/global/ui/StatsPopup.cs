@@ -120,7 +120,7 @@ public partial class StatsPopup : MarginContainer, IInputHandler
     protected void StartDestroy()
     {
         // Stops any running show tween so the two don't fight over the same properties.
-        Tween.DisposeProperly();
+        GlobalTweenFactory.DisposeProperly(Tween);
         Tween = GlobalTweenFactory.Create();
 
         Tween.SetParallel();
@@ -143,7 +143,7 @@ public partial class StatsPopup : MarginContainer, IInputHandler
 
     public void Destroy()
     {
-        Tween.DisposeProperly();
+        GlobalTweenFactory.DisposeProperly(Tween);
         Visible = false;
     }
 

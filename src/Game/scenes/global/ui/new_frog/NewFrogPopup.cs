@@ -1,7 +1,6 @@
 using Godot;
 using GodotUtilities;
 using Game.data;
-using Game.libraries;
 using Game.scenes.global.ui.shared;
 
 using ZallaRo;

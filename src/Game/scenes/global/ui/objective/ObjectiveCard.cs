@@ -1,5 +1,4 @@
 using Game.data;
-using Game.scene.global;
 using Godot;
 using GodotUtilities;
 using ZallaRo;

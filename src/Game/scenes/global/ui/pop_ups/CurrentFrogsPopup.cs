@@ -1,5 +1,3 @@
-using Game.scenes.singletons.custom;
-using Game.scenes.singletons.global;
 using Game.scenes.entities;
 using Game.scenes.@global.ui.pop_ups.frogs;
 using Godot;

@@ -331,7 +331,7 @@ namespace Game.scenes.global.ui.pop_ups
 
 		private void ResetYesButtonPressed()
 		{
-			GetNode<Game>("/root/Game").StartCompleteReset();
+			GetNode<Game>("/root/Game").StartCompleteReset(false);
 			// After a full reset the popup returns to the main page instead of staying on the
 			// confirmation page.
 			OpenPage(MainPage);

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Game.scenes.frog.SaveData;
 using Game.scenes.global.ui.pop_ups.pending_frogs;
-using Game.scenes.global.ui.pop_ups.save_data;
 using Godot;
 using GodotUtilities;
 using GodotUtilities.Logic;
 using ZallaRo;
-using ZallaRo.Succinct;
 
 
 namespace Game.scenes.global.ui.pop_ups {

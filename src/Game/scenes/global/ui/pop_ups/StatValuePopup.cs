@@ -1,4 +1,3 @@
-using Game.scenes.levels.main.tilemap;
 using Godot;
 using GodotUtilities;
 using ZallaRo;

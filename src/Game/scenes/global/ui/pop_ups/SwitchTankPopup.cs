@@ -1,6 +1,5 @@
 using Game.data;
 using Game.scenes.global.ui.pop_ups.switch_tank;
-using Game.scenes.levels.main.tilemap;
 using Godot;
 using GodotUtilities;
 using ZallaRo;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.data.shop;
-using Game.scenes.run.frogs;
 using Godot;
 using GodotUtilities;
 using ZallaRo;

@@ -1,5 +1,4 @@
 using Game.data;
-using Game.helpers;
 using Game.scenes.entities;
 using Game.scenes.global.ui.shared;
 using Godot;

@@ -14,7 +14,7 @@ public partial class MoveFrogOption: BlobPanelContainer
   [Node] private RichTextLabel CurrentTank;
   [Node] private Button BuyButton;
   public MoveFrogPopup MoveFrogPopup { get; internal set; }
-  public Game.scenes.entities.FrogEntity Frog { get; internal set; }
+  public global::Game.scenes.entities.FrogEntity Frog { get; internal set; }
   private bool IsTankFull = false;
 
   public override void _Notification(int what)

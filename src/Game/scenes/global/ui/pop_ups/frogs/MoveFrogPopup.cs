@@ -3,7 +3,6 @@ using GodotUtilities;
 using ZallaRo;
 using Game.data;
 using Game.scenes.global.ui.shared;
-using Game.scenes.global.ui.pop_ups.jukebox;
 
 namespace Game.scenes.global.ui.pop_ups.frogs
 {
@@ -11,7 +10,7 @@ public partial class MoveFrogPopup: MarginContainer, IInputHandler
 {
   [Signal] public delegate void ClosedEventHandler();
 
-  public Game.scenes.entities.FrogEntity Frog { get; internal set; }
+  public global::Game.scenes.entities.FrogEntity Frog { get; internal set; }
   private PackedScene MoveFrogOptionScene = GD.Load<PackedScene>("res://scenes/global/ui/pop-ups/frogs/MoveFrogOption.tscn");
   [Node] private Button BackButton;
   [Node] private HBoxContainer TankHolder;

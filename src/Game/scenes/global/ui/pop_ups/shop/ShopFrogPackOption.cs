@@ -86,7 +86,7 @@ public partial class ShopFrogPackOption : MarginContainer
             GlobalFrogManager.Instance.NewFrogType -= NewFrogDiscovered;
 
             Title.Text = "[center]" + Pack.FrogPackData.Name + "[/center]";
-            Price.Text = "[center]$" + Pack.FrogPackData.Price.DisplayFormat() + "[/center]";
+            Price.Text = "[center]$" + GlobalDoubleFormatter.DisplayFormat(Pack.FrogPackData.Price) + "[/center]";
 
             // Each prestige adds a fixed bonus on top of the pack's own percentage; the label
             // shows the truncated whole number.

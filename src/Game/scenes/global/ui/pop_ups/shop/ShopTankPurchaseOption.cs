@@ -2,10 +2,8 @@ using Godot;
 using GodotUtilities;
 using ZallaRo;
 using System.Linq;
-
-using static Game.ZallaRo.GlobalCurrentRunManager;
-using static Game.ZallaRo.GlobalPopupManager;
-using static Game.ZallaRo.GlobalScreenshake;
+using Game.data; using Game.scenes.global.ui.shared;
+using static Game.scenes.global.GlobalCurrentRunManager;
 
 namespace Game.scenes.global.ui.pop_ups.shop;
 public partial class ShopTankPurchaseOption : BlobPanelContainer
@@ -47,10 +45,10 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 		if (IsDiscoveredFrogsLocked)
 		{
 			// Only non-null entries count as discovered frogs.
-			int count = ZallaRo.GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
+			int count = GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
 			// With 10 required and 7 discovered this reads "Discover 3 more frogs".
 			Title.Text = $"[center]Discover {TankData.FrogsDiscovered - count} more frogs[/center]";
-			int frogscout = ZallaRo.GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
+			int frogscout = GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
 			if (frogscout >= TankData.FrogsDiscovered)
 			{
 				GlobalObjectiveManager.DisplayTankUnlocked();
@@ -69,7 +67,7 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 			return;
 		}
 
-		int count = ZallaRo.GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
+		int count = GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
 		// An owned tank skips the requirement, so it shows name and price even if the discovered
 		// count is below the threshold.
 		if (TankData.FrogsDiscovered > count
@@ -103,7 +101,7 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 		SaveData.TanksUnlocked[TankData.Id] = true;
         GlobalPopupManager.DisplayFeedText("Purchased " + TankData.Name + "!");
         GlobalSoundManager.PlayPurchased();
-        UI.SpawnClickExplosionAtMouse(TankData.Color);
+        GlobalCurrentRunManager.UI.SpawnClickExplosionAtMouse(TankData.Color);
 		GlobalPopupManager.CreateGoldAdjustmentEffect(-TankData.Price);
 		PurchasedTank(TankData.Id);
         SetPurchase();

@@ -128,9 +128,9 @@ public partial class ShopUpgradeOption : BlobPanelContainer
         // costs 100, then 150, then 225. The stored value is the formatted one, so the amount
         // charged matches the amount shown.
         PriceToPurchase = basePrice * Math.Pow(priceMultiplier, purchaseCount);
-        PriceToPurchase = PriceToPurchase.ValueFormat();
+        PriceToPurchase = GlobalDoubleFormatter.ValueFormat(PriceToPurchase);
 
-        Price.Text = "[center]$" + PriceToPurchase.DisplayFormat() + "[/center]";
+        Price.Text = "[center]$" + GlobalDoubleFormatter.DisplayFormat(PriceToPurchase) + "[/center]";
     }
 
     private void DisplayAsLocked()

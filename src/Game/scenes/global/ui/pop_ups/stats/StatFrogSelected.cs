@@ -1,20 +1,10 @@
 using Godot;
 
 using GodotUtilities;
-using GodotUtilities.Extension;
-using GodotUtilities.Extension.Tween;
-using Game.data.dialogue;
 using Game.data.frogs;
 using Game.data;
-using Game.extensions;
-using Game.global.resource;
-using Game.scenes.@global.popups;
-using Game.scenes.@global.roadchoice;
 using Game.scenes.@global.ui.shared;
 using ZallaRo;
-using Game.scenes.run.battles;
-using Game.scenes.run.shop;
-using Game.global.data;
 
 namespace Game.scenes.@global.ui.pop_ups.stats;
 

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker for the payloads passed through GlobalEventManager; listeners test the concrete type.
+/// </summary>
+public interface IGameEvent
+{
+}
