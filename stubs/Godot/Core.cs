@@ -322,7 +322,18 @@ namespace Godot
 
         public static Variant From<T>(T value) => new Variant(value is Variant v ? v.Obj : value);
 
-        public T As<T>() => (T)ConvertTo(Obj, typeof(T));
+        /// <summary>Godot's conversions never fail: a value of another type gives the target's default.</summary>
+        public T As<T>()
+        {
+            try
+            {
+                return (T)ConvertTo(Obj, typeof(T));
+            }
+            catch (Exception e) when (e is InvalidCastException or FormatException or OverflowException)
+            {
+                return default;
+            }
+        }
 
         public override string ToString() => Obj?.ToString() ?? "<null>";
 

@@ -29,6 +29,9 @@ namespace Godot
         private StringName name = "";
         internal bool QueuedForDeletion;
 
+        /// <summary>Made by the scene rules for a scene the project lacks (rules 1 and 2).</summary>
+        internal bool FromMissingScene;
+
         public StringName Name
         {
             get => name;

@@ -13,7 +13,17 @@ namespace Godot
         public bool Visible { get; set; } = true;
         public Color Modulate { get; set; } = new(1, 1, 1);
         public Color SelfModulate { get; set; } = new(1, 1, 1);
-        public Material Material { get; set; }
+        private Material material;
+
+        /// <summary>
+        /// The material a missing scene would give this item is missing art: it reads as a blank
+        /// placeholder ShaderMaterial.
+        /// </summary>
+        public Material Material
+        {
+            get => material ??= FromMissingScene ? new ShaderMaterial { IsPlaceholder = true } : null;
+            set => material = value;
+        }
 
         public Vector2 GetGlobalMousePosition() => Input.MousePosition;
 

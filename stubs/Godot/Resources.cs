@@ -55,8 +55,19 @@ namespace Godot
     {
         private Dictionary<string, Variant> parameters = new();
 
-        public Variant GetShaderParameter(StringName param) =>
-            parameters.TryGetValue(param, out var value) ? value : default;
+        /// <summary>A blank placeholder for a missing scene's material (missing art).</summary>
+        internal bool IsPlaceholder;
+
+        /// <summary>
+        /// A placeholder's parameters that were never set read as blank art: a blank noise
+        /// texture (a shader's resource inputs are textures; other values convert to defaults).
+        /// </summary>
+        public Variant GetShaderParameter(StringName param)
+        {
+            if (!parameters.TryGetValue(param, out var value) && IsPlaceholder)
+                parameters[param] = value = new NoiseTexture2D { Noise = new FastNoiseLite() };
+            return value;
+        }
 
         public void SetShaderParameter(StringName param, Variant value) => parameters[param] = value;
 
@@ -182,6 +193,7 @@ namespace Godot
             Type type = ClassDB.FindScriptClass(name, typeof(Node)) ?? (asked.IsAbstract || !typeof(Node).IsAssignableFrom(asked) ? typeof(Node) : asked);
             var node = (Node)Activator.CreateInstance(type);
             node.Name = name;
+            node.FromMissingScene = true;
             return node;
         }
 
@@ -190,6 +202,7 @@ namespace Godot
         {
             var node = (Node)Activator.CreateInstance(type);
             node.Name = name;
+            node.FromMissingScene = true;
             node.SceneFilePath = "res://" + type.Name + ".tscn";
             node._Notification((int)Node.NotificationSceneInstantiated);
             return node;

@@ -68,7 +68,7 @@ namespace GodotUtilities
                         var next = parent.GetNodeOrNull(part);
                         if (next == null)
                         {
-                            next = new Node { Name = part };
+                            next = new Node { Name = part, FromMissingScene = true };
                             parent.AddChild(next);
                             next.Owner = owner;
                         }
@@ -81,6 +81,7 @@ namespace GodotUtilities
                 ? (Node)Activator.CreateInstance(type)
                 : PackedScene.InstantiateScript(type, name);
             node.Name = name;
+            node.FromMissingScene = true;
             parent.AddChild(node);
             node.Owner = owner;
             return node;

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Godot;
+using Xunit;
+
+namespace Game.Tests;
+
+/// <summary>
+/// The game booted once per test process, as the host boots it, with its own user:// folder.
+/// Tests in the "game" collection act on that one game in turn.
+/// </summary>
+public static class TheGame
+{
+    public static readonly string RepoRoot = FindRoot();
+    public static readonly string ProjectDir = Path.Combine(RepoRoot, "src", "Game");
+    private static SceneTree tree;
+    private static readonly object Gate = new();
+
+    public static SceneTree Tree
+    {
+        get
+        {
+            lock (Gate)
+            {
+                if (tree == null)
+                {
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
+                    tree = HeadlessHost.Boot(ProjectDir);
+                    Frames(5);
+                }
+                return tree;
+            }
+        }
+    }
+
+    public static string UserDir => OS.GetUserDataDir();
+
+    public static void Frames(int count) => HeadlessHost.RunFrames(count);
+
+    public static void Seconds(double seconds) => Frames((int)Math.Ceiling(seconds * 60));
+
+    public static T Node<T>(string path) where T : class => Tree.Root.GetNode<T>(path);
+
+    public static IEnumerable<T> All<T>() where T : Node => Tree.Root.GetChildren().SelectMany(Descendants).OfType<T>();
+
+    private static IEnumerable<Node> Descendants(Node node) => new[] { node }.Concat(node.GetChildren().SelectMany(Descendants));
+
+    /// <summary>A player's click on a button: button_down, pressed, button_up.</summary>
+    public static void Click(BaseButton button)
+    {
+        button.Click();
+        Frames(1);
+    }
+
+    /// <summary>A player's tap of an input action: pressed on one frame, released on the next.</summary>
+    public static void Tap(string action)
+    {
+        Input.ParseInputEvent(new InputEventAction { Action = action, Pressed = true });
+        Frames(1);
+        Input.ParseInputEvent(new InputEventAction { Action = action, Pressed = false });
+        Frames(1);
+    }
+
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "frog-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>Runs the host in a child process with its own user data folder; returns what it printed.</summary>
+    public static string RunHost(string dataHome, int frames, int fps = 60)
+    {
+        var info = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            WorkingDirectory = RepoRoot,
+        };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "godot-headless.dll"), "--path", ProjectDir, "--quit-after", frames.ToString(), "--fixed-fps", fps.ToString() })
+            info.ArgumentList.Add(arg);
+        info.Environment["XDG_DATA_HOME"] = dataHome;
+        using var process = Process.Start(info);
+        var stderr = process.StandardError.ReadToEndAsync();
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output + stderr.Result;
+    }
+
+    private static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
+            dir = dir.Parent;
+        return dir?.FullName ?? throw new InvalidOperationException("Game.csproj not found above the test folder.");
+    }
+}
+
+[CollectionDefinition("game", DisableParallelization = true)]
+public class GameCollection { }
