@@ -30,7 +30,7 @@ public partial class MoneyAchievementData : AchievementData
 
 	private void GoldChanged(double amount)
 	{
-		if (amount > Amount)
+		if (GlobalCurrentRunManager.SaveData.CurrentGold > Amount)
 		{
 			GlobalAchievementManager.CompleteAchievementById(Id);
 

@@ -10,14 +10,14 @@ namespace Game.data
         {
             GlobalCurrentRunManager.UI.ObjectiveDisplay.Visible = true;
             // The instance id keys this listener, so Ignore must pass the same key to remove it.
-            GlobalEventManager.Listen("EAT_GOLDEN_FLY", GetInstanceId().ToString(), FroggyModeEntered);
+            GlobalEventManager.Listen("ENTERED_FROGGY_MODE", GetInstanceId().ToString(), FroggyModeEntered);
         }
 
         private void FroggyModeEntered(IGameEvent obj)
         {
-            // Stop listening before emitting, so a later golden fly cannot complete this goal
+            // Stop listening before emitting, so entering froggy mode again cannot complete this goal
             // again.
-            GlobalEventManager.Ignore("EAT_GOLDEN_FLY", GetInstanceId().ToString());
+            GlobalEventManager.Ignore("ENTERED_FROGGY_MODE", GetInstanceId().ToString());
             GlobalCurrentRunManager.UI.ObjectiveDisplay.Visible = false;
             EmitSignal(SignalName.Completed, this);
         }

@@ -35,7 +35,7 @@ public partial class FrogVisualComponent : CanvasGroup
     JumpDirection CharacterDirection = JumpDirection.Right;
     public override void _Notification(int what)
     {
-        if (what == NotificationReady)
+        if (what == NotificationSceneInstantiated)
         {
             this.WireNodes();
         }

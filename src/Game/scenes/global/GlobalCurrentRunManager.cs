@@ -227,7 +227,7 @@ public partial class GlobalCurrentRunManager : Node
 
         // STEP 1 - Determine what time remaining has passed and give gold of the frog for that time
         var frogsStillGrowing = (from p in SaveData.Frogs where p.TimeLeftUntilGrown >= 0 && p.Qualities.Count == 0 select p);
-        var frogsFinishedGrowing = (from p in SaveData.Frogs where p.TimeLeftUntilGrown <= 0 && p.Qualities.Count > 0 select p);
+        var frogsFinishedGrowing = (from p in SaveData.Frogs where p.TimeLeftUntilGrown <= 0 && p.Qualities.Count > 0 select p).ToList();
 
 
         // !!! DO NOT REMOVE FROGS SINCE IT WILL MESS UP THE FOREACH

@@ -29,7 +29,7 @@ public partial class StatValuePopup : MarginContainer, IInputHandler
     /// </summary>
     public override void _Notification(int what)
     {
-        if (what == NotificationReady)
+        if (what == NotificationSceneInstantiated)
         {
             this.WireNodes();
             

@@ -32,7 +32,7 @@ public partial class SwitchTankPopup : MarginContainer, IInputHandler
     
     public override void _Notification(int what)
     {
-        if (what == NotificationReady)
+        if (what == NotificationSceneInstantiated)
         {
             this.WireNodes();
             

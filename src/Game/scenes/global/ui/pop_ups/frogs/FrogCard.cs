@@ -64,7 +64,7 @@ public partial class FrogCard : BlobPanelContainer
 
 	public override void _Notification(int what)
 	{
-		if (what == NotificationPostinitialize)
+		if (what == NotificationSceneInstantiated)
 		{
 			this.WireNodes();
 
