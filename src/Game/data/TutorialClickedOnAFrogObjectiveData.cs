@@ -15,7 +15,7 @@ namespace Game.data
 
         private void FroggyModeEntered(IGameEvent obj)
         {
-            // Stop listening before emitting, so entering froggy mode again cannot complete this goal
+            // Stop listening before emitting, so a later entry into froggy mode cannot complete this goal
             // again.
             GlobalEventManager.Ignore("ENTERED_FROGGY_MODE", GetInstanceId().ToString());
             GlobalCurrentRunManager.UI.ObjectiveDisplay.Visible = false;
