@@ -28,12 +28,14 @@ namespace GodotUtilities
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (var type = n.GetType(); type != null && type != typeof(Node); type = type.BaseType)
             {
-                foreach (var member in type.GetFields(flags | BindingFlags.DeclaredOnly).Cast<MemberInfo>()
-                             .Concat(type.GetProperties(flags | BindingFlags.DeclaredOnly)))
+                // Shallower paths first, so a node that a deeper path goes through is made with its own type.
+                var members = type.GetFields(flags | BindingFlags.DeclaredOnly).Cast<MemberInfo>()
+                    .Concat(type.GetProperties(flags | BindingFlags.DeclaredOnly))
+                    .Select(m => (Member: m, Attribute: m.GetCustomAttribute<NodeAttribute>()))
+                    .Where(m => m.Attribute != null)
+                    .OrderBy(m => (m.Attribute.NodePath ?? m.Member.Name).Count(c => c == '/'));
+                foreach (var (member, attribute) in members)
                 {
-                    var attribute = member.GetCustomAttribute<NodeAttribute>();
-                    if (attribute == null)
-                        continue;
                     Type memberType = member is FieldInfo f ? f.FieldType : ((PropertyInfo)member).PropertyType;
                     string path = attribute.NodePath ?? member.Name;
                     var node = n.GetNodeOrNull(path) ?? MakeNode(n, path, memberType);

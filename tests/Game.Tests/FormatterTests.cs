@@ -1,7 +1,7 @@
 using Xunit;
 using ZallaRo;
 
-namespace Game.Tests;
+namespace FrogTanks.Tests;
 
 public class FormatterTests
 {

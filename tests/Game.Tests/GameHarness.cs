@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Game.scenes.global.ui.pop_ups;
+using Game.scenes.global.ui.pop_ups.pending_frogs;
 using Godot;
 using Xunit;
 
-namespace Game.Tests;
+namespace FrogTanks.Tests;
 
 /// <summary>
 /// The game booted once per test process, as the host boots it, with its own user:// folder.
@@ -101,3 +103,49 @@ public static class TheGame
 
 [CollectionDefinition("game", DisableParallelization = true)]
 public class GameCollection { }
+
+/// <summary>Steps a player takes, through the game's own buttons and actions.</summary>
+public static class Player
+{
+    public static Node PopupUI => TheGame.Node<Node>("/root/Game/UI/PopupUI");
+
+    public static T Popup<T>() where T : Node =>
+        PopupUI.GetChildren().OfType<T>().LastOrDefault(p => !p.IsQueuedForDeletion());
+
+    public static T Child<T>(Node parent, string path) where T : class => parent.GetNode<T>(path);
+
+    public static void ClickUI(string button) => TheGame.Click(TheGame.Node<BaseButton>("/root/Game/UI/" + button));
+
+    /// <summary>Closes the start menu with its Start button, and lets its fade-out run.</summary>
+    public static void CloseStartMenu()
+    {
+        var options = Popup<OptionsPopup>();
+        if (options != null)
+        {
+            TheGame.Click(Child<BaseButton>(options, "StartButton"));
+            TheGame.Seconds(1.5);
+        }
+    }
+
+    /// <summary>Opens every pending frog card in the pending-frogs popup, as the popup shows them.</summary>
+    public static int OpenPendingFrogs()
+    {
+        int opened = 0;
+        for (int i = 0; i < 20; i++)
+        {
+            TheGame.Seconds(1);
+            var popup = Popup<PendingFrogsPopup>();
+            var card = popup == null ? null : TheGame.All<PendingFrogCard>().FirstOrDefault(c => !c.IsQueuedForDeletion());
+            if (card == null)
+            {
+                if (popup == null)
+                    break;
+                continue;
+            }
+            TheGame.Click(Child<BaseButton>(card, "Button"));
+            opened++;
+        }
+        TheGame.Seconds(2);
+        return opened;
+    }
+}

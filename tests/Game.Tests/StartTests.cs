@@ -6,7 +6,7 @@ using Godot;
 using Xunit;
 using Xunit.Abstractions;
 
-namespace Game.Tests;
+namespace FrogTanks.Tests;
 
 [Collection("game")]
 public class StartTests
