@@ -38,16 +38,11 @@ namespace Godot
             return Tree;
         }
 
-        /// <summary>Runs frames until the count is reached or the game quits; returns the frames run.</summary>
-        public static int RunFrames(int frames)
+        /// <summary>Runs frames (a quit request is for the caller to act on).</summary>
+        public static void RunFrames(int frames)
         {
-            int run = 0;
-            while (run < frames && !Tree.QuitRequested)
-            {
+            for (int i = 0; i < frames; i++)
                 Tree.Iteration();
-                run++;
-            }
-            return run;
         }
 
         /// <summary>The command line: --path DIR [--quit-after N] [--fixed-fps N].</summary>

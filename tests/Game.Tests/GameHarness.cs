@@ -32,13 +32,35 @@ public static class TheGame
                     Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
                     tree = HeadlessHost.Boot(ProjectDir);
                     Frames(5);
+                    PopupsAtBoot = Player.PopupUI.GetChildren().Select(p => p.GetType().Name).ToList();
+                    PendingAtBoot = Game.scenes.global.GlobalCurrentRunManager.SaveData.Frogs.Where(f => f.Pending).Select(f => f.FrogDataId).ToList();
+                    TankAtBoot = Game.scenes.global.GlobalCurrentRunManager.SaveData.LastTankViewed;
                 }
                 return tree;
             }
         }
     }
 
+    /// <summary>What the new game showed right after it started, before any test acted.</summary>
+    public static List<string> PopupsAtBoot, PendingAtBoot;
+    public static string TankAtBoot;
+
     public static string UserDir => OS.GetUserDataDir();
+
+    public static string SavePath(string dataHome, string file) => Path.Combine(dataHome, "godot", "app_userdata", "Frog Tanks", file);
+
+    public static T ReadJson<T>(string file)
+    {
+        using var stream = File.OpenRead(file);
+        return (T)new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+    }
+
+    public static void WriteJson<T>(string file, T value)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        using var stream = File.Create(file);
+        new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
+    }
 
     public static void Frames(int count) => HeadlessHost.RunFrames(count);
 
@@ -128,12 +150,31 @@ public static class Player
     }
 
     /// <summary>Opens every pending frog card in the pending-frogs popup, as the popup shows them.</summary>
+    /// <summary>Closes whatever popups are up, as a player would, until the menu buttons are back.</summary>
+    public static void Settle()
+    {
+        _ = TheGame.Tree;
+        for (int i = 0; i < 40; i++)
+        {
+            TheGame.Seconds(0.5);
+            if (Popup<PendingFrogsPopup>() != null)
+                OpenPendingFrogs();
+            else if (Popup<OptionsPopup>() is { } options)
+                TheGame.Click(Child<BaseButton>(options, "StartButton"));
+            else if (Game.scenes.global.GlobalPopupManager.CurrentlyHasPopup)
+                TheGame.Tap("Back");
+            else
+                break;
+        }
+        TheGame.Seconds(1);
+    }
+
     public static int OpenPendingFrogs()
     {
         int opened = 0;
         for (int i = 0; i < 20; i++)
         {
-            TheGame.Seconds(1);
+            TheGame.Seconds(0.6);
             var popup = Popup<PendingFrogsPopup>();
             var card = popup == null ? null : TheGame.All<PendingFrogCard>().FirstOrDefault(c => !c.IsQueuedForDeletion());
             if (card == null)
