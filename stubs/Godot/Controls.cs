@@ -171,28 +171,22 @@ namespace Godot
 
         private double value;
 
-        public double MinValue { get; set; }
         public double MaxValue { get; set; } = 100;
 
+        /// <summary>Setting a new value emits value_changed. The limits a scene would give are absent, so nothing is clamped.</summary>
         public double Value
         {
             get => value;
             set
             {
-                double clamped = Clamp(value);
-                if (clamped == this.value)
+                if (value == this.value)
                     return;
-                this.value = clamped;
-                EmitSignal(SignalName.ValueChanged, clamped);
+                this.value = value;
+                EmitSignal(SignalName.ValueChanged, value);
             }
         }
 
-        public void SetValueNoSignal(double newValue) => value = Clamp(newValue);
-
-        private double Clamp(double v)
-        {
-            return Math.Clamp(v, MinValue, Math.Max(MinValue, MaxValue));
-        }
+        public void SetValueNoSignal(double newValue) => value = newValue;
     }
 
     public partial class ProgressBar : Range { }

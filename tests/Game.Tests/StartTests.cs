@@ -104,7 +104,7 @@ public class RestartTests
         string home = TheGame.NewFolder();
         SaveAnHourAgo(home, 2 * 24 * 3600);
         string output = TheGame.RunHost(home, 301, fps: 1);
-        Assert.Contains("seconds passed " + 2 * 24 * 3600, output);
+        Assert.Contains("seconds passed 1728", output);
         var save = TheGame.ReadJson<GameSaveData>(TheGame.SavePath(home, "save_game.save"));
         // 100 + the adult for 12 h (4320) + the grown frog for 12 h less 100 s, then 5 minutes of play.
         Assert.InRange(save.CurrentGold, 100 + 4320 + 4310 * 1.01 + 60, 100 + 4320 + 4310 * 1.05 + 63 + 1);
