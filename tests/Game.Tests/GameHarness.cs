@@ -169,6 +169,39 @@ public static class Player
         TheGame.Seconds(1);
     }
 
+    public static Game.scripts.Save.GameSaveData Save => Game.scenes.global.GlobalCurrentRunManager.SaveData;
+
+    /// <summary>Opens the shop's frog page and presses a pack's buy button (gold is the caller's to arrange).</summary>
+    public static void BuyPack(string packId)
+    {
+        Settle();
+        ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        var shop = Popup<ShopPopup>();
+        TheGame.Click(Child<BaseButton>(shop, "FrogButton"));
+        var option = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == packId);
+        TheGame.Click(Child<BaseButton>(option, "BuyButton"));
+        TheGame.Tap("Back");
+        TheGame.Tap("Back");
+        TheGame.Seconds(1);
+    }
+
+    /// <summary>Buys packs of FROG_PACK_1, opens them and waits for them to grow up.</summary>
+    public static void AddAdultFrogs(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Save.CurrentGold += 10;
+            BuyPack("FROG_PACK_1");
+        }
+        Settle();
+        TheGame.Seconds(100);
+        Settle();
+    }
+
+    public static System.Collections.Generic.List<FrogSaveData> TankFrogs =>
+        Save.Frogs.Where(f => !f.Pending && f.WorldId == Game.scenes.global.GlobalCurrentRunManager.CurrentlyViewedWorld).ToList();
+
     public static int OpenPendingFrogs()
     {
         int opened = 0;

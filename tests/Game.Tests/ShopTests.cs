@@ -1,46 +1,119 @@
 using System.Linq;
+using Game.scenes.entities;
 using Game.scenes.global;
 using Game.scenes.global.ui.pop_ups;
 using Game.scenes.global.ui.pop_ups.shop;
-using Game.scenes.main.entities;
-using Game.scenes.entities;
 using Godot;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace FrogTanks.Tests;
 
 [Collection("game")]
 public class ShopTests
 {
-    private readonly ITestOutputHelper output;
-    public ShopTests(ITestOutputHelper output) { this.output = output; }
-
     [Fact]
-    public void BuyingAFrogPackQueuesAPendingFrogThatGrowsUpInTheTank()
+    public void BuyingAFrogPackQueuesAPendingFrogOfThatPack()
     {
-        _ = TheGame.Tree;
-        Player.CloseStartMenu();
-        output.WriteLine("opened " + Player.OpenPendingFrogs());
-        var save = GlobalCurrentRunManager.SaveData;
-        save.CurrentGold = 1000;
-        int frogsBefore = save.Frogs.Count;
+        Player.Settle();
+        bool raised = false;
+        GlobalEventManager.Listen("PACK_PURCHASED", "test", _ => raised = true);
+        var icons = TheGame.Node<Node>("/root/Game/UI/PendingFrogHolder");
+        Player.Save.CurrentGold = 1000;
+        int frogs = Player.Save.Frogs.Count;
+        int iconCount = icons.GetChildCount();
+
         Player.ClickUI("ShopButton");
-        TheGame.Seconds(1);
-        var shop = Player.Popup<ShopPopup>();
-        output.WriteLine("shop visible " + shop.Visible + " has " + GlobalPopupManager.CurrentlyHasPopup);
-        TheGame.Click(Player.Child<BaseButton>(shop, "FrogButton"));
+        TheGame.Seconds(0.5);
+        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "FrogButton"));
         var option = TheGame.All<ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == "FROG_PACK_1");
         TheGame.Click(Player.Child<BaseButton>(option, "BuyButton"));
-        output.WriteLine($"gold {save.CurrentGold} frogs {save.Frogs.Count} pending {save.Frogs.Count(f => f.Pending)}");
-        Assert.Equal(990, save.CurrentGold);
-        Assert.Equal(frogsBefore + 1, save.Frogs.Count);
-        TheGame.Click(Player.Child<BaseButton>(shop, "BackButton"));
-        TheGame.Click(Player.Child<BaseButton>(shop, "BackButton"));
-        output.WriteLine("opened " + Player.OpenPendingFrogs());
-        output.WriteLine("entities " + TheGame.All<FrogEntity>().Count() + " cards " + GlobalFrogManager.FrogCards.Count);
-        TheGame.Seconds(70);
-        foreach (var f in save.Frogs) output.WriteLine($"{f.FrogDataId} pending {f.Pending} left {f.TimeLeftUntilGrown} q {f.Qualities.Count} sell {f.SellPrice}");
-        output.WriteLine("income " + save.Stats["CURRENT_INCOME"]);
+        GlobalEventManager.Ignore("PACK_PURCHASED", "test");
+
+        Assert.Equal(990, Player.Save.CurrentGold, 0);
+        var bought = Player.Save.Frogs.Last();
+        Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
+        Assert.True(bought.Pending);
+        Assert.Equal("FROG_PACK_1", bought.PackPurchasedFrom);
+        Assert.Equal(iconCount + 1, icons.GetChildCount());
+        Assert.True(raised);
+
+        // Short of gold: refused.
+        Player.Save.CurrentGold = 3;
+        TheGame.Click(Player.Child<BaseButton>(option, "BuyButton"));
+        Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
+        Assert.Equal(3, Player.Save.CurrentGold, 0);
+        Player.Settle();
+    }
+
+    [Fact]
+    public void APackThatWouldOverfillTheTankIsRefused()
+    {
+        Player.Settle();
+        double max = Player.Save.Stats["MAX_FROGS"];
+        Player.Save.Stats["MAX_FROGS"] = Player.Save.Frogs.Count(f => f.WorldId == GlobalCurrentRunManager.CurrentlyViewedWorld);
+        Player.Save.CurrentGold = 1000;
+        int frogs = Player.Save.Frogs.Count;
+        Player.BuyPack("FROG_PACK_1");
+        Player.Save.Stats["MAX_FROGS"] = max;
+        Assert.Equal(frogs, Player.Save.Frogs.Count);
+        Assert.Equal(1000, Player.Save.CurrentGold, 0);
+    }
+
+    [Fact]
+    public void APendingFrogOpensIntoTheTankAndGrowsUpWithQualitiesAndIncome()
+    {
+        Player.Save.CurrentGold += 10;
+        Player.BuyPack("FROG_PACK_1");
+        var frog = Player.Save.Frogs.Last();
+        Player.Settle();
+
+        Assert.False(frog.Pending);
+        Assert.Contains(TheGame.All<FrogEntity>(), e => e.FrogSaveData == frog);
+        Assert.True(GlobalFrogManager.FrogCards.ContainsKey(frog.Id));
+        Assert.True(GlobalFrogManager.FrogTimers.ContainsKey(frog.Id));
+
+        TheGame.Seconds(frog.TimeLeftUntilGrown + 2);
+        Assert.Equal(0, frog.TimeLeftUntilGrown);
+        Assert.NotEmpty(frog.Qualities);
+        Assert.True(frog.SellPrice > 0);
+        double adultsIncome = Player.Save.Frogs.Where(f => !f.Pending && f.TimeLeftUntilGrown <= 0).Sum(GlobalCurrentRunManager.GetIncomeOverTime);
+        Assert.Equal(adultsIncome, Player.Save.Stats["CURRENT_INCOME"], 6);
+        Assert.False(string.IsNullOrEmpty(Player.Save.DiscoveredFrogs[frog.FrogDataId]));
+        Player.Settle();
+    }
+
+    [Fact]
+    public void MaxFrogsUpgradeRaisesMaxFrogsAndItsPriceUpToItsLimit()
+    {
+        Player.Settle();
+        if (!GlobalObjectiveManager.IsObjectiveComplete("SELL_FROG"))
+        {
+            // The tutorial's last step, as a finished save holds it; the tank reload rebuilds the shop.
+            Player.Save.Objectives["SELL_FROG"] = true;
+            TheGame.Tap("Tank1");
+            TheGame.Seconds(3);
+        }
+        var upgrade = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"];
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        var shop = Player.Popup<ShopPopup>();
+        TheGame.Click(Player.Child<BaseButton>(shop, "UpgradeButton"));
+        var option = TheGame.All<ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        var buy = Player.Child<BaseButton>(option, "BuyButton");
+        Player.Save.CurrentGold = 100000;
+        double max = Player.Save.Stats["MAX_FROGS"];
+        int bought = Player.Save.Upgrades["MAX_FROGS_UPGRADE"];
+        double gold = Player.Save.CurrentGold;
+        TheGame.Click(buy);
+        Assert.Equal(max + upgrade.Value, Player.Save.Stats["MAX_FROGS"]);
+        Assert.Equal(bought + 1, Player.Save.Upgrades["MAX_FROGS_UPGRADE"]);
+        double firstPrice = gold - Player.Save.CurrentGold;
+        gold = Player.Save.CurrentGold;
+        TheGame.Click(buy);
+        Assert.True(gold - Player.Save.CurrentGold > firstPrice);
+        for (int i = 0; i < 10; i++)
+            TheGame.Click(buy);
+        Assert.Equal(upgrade.TotalCanBePurchased, Player.Save.Upgrades["MAX_FROGS_UPGRADE"]);
+        Player.Settle();
     }
 }
