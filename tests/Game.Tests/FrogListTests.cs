@@ -70,12 +70,12 @@ public class FrogListTests
         var card = Card(frog);
         OpenFrogList();
         var sell = Player.Child<BaseButton>(card, "SellButton");
-        double gold = Player.Save.CurrentGold;
         TheGame.Click(sell);
         Assert.Contains(frog, Player.Save.Frogs);
         TheGame.Seconds(4);
         TheGame.Click(sell);
         Assert.Contains(frog, Player.Save.Frogs);
+        double gold = Player.Save.CurrentGold;
         TheGame.Click(sell);
         Assert.DoesNotContain(frog, Player.Save.Frogs);
         Assert.InRange(Player.Save.CurrentGold - gold, frog.SellPrice, frog.SellPrice + 1);
