@@ -15,10 +15,10 @@ public class ShopTests
     public void BuyingAFrogPackQueuesAPendingFrogOfThatPack()
     {
         Player.Settle();
+        Player.Save.CurrentGold = 1000;
         bool raised = false;
         GlobalEventManager.Listen("PACK_PURCHASED", "test", _ => raised = true);
         var icons = TheGame.Node<Node>("/root/Game/UI/PendingFrogHolder");
-        Player.Save.CurrentGold = 1000;
         int frogs = Player.Save.Frogs.Count;
         int iconCount = icons.GetChildCount();
 
@@ -26,10 +26,11 @@ public class ShopTests
         TheGame.Seconds(0.5);
         TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "FrogButton"));
         var option = TheGame.All<ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == "FROG_PACK_1");
+        double gold = Player.Save.CurrentGold;
         TheGame.Click(Player.Child<BaseButton>(option, "BuyButton"));
         GlobalEventManager.Ignore("PACK_PURCHASED", "test");
 
-        Assert.Equal(990, Player.Save.CurrentGold, 0);
+        Assert.InRange(gold - Player.Save.CurrentGold, 9.5, 10);
         var bought = Player.Save.Frogs.Last();
         Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
         Assert.True(bought.Pending);
@@ -41,7 +42,7 @@ public class ShopTests
         Player.Save.CurrentGold = 3;
         TheGame.Click(Player.Child<BaseButton>(option, "BuyButton"));
         Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
-        Assert.Equal(3, Player.Save.CurrentGold, 0);
+        Assert.InRange(Player.Save.CurrentGold, 3, 3.5);
         Player.Settle();
     }
 
