@@ -93,9 +93,9 @@ public class RestartTests
         var grown = save.Frogs.Single(f => f.Id == "growing");
         Assert.Equal(0, grown.TimeLeftUntilGrown);
         Assert.Equal("COMMON", Assert.Single(grown.Qualities).QualityId);
-        // 100 + adult 6/min for the hour (360) + the grown frog 6/min x (1.01..1.05) for 3500 s,
-        // then 5 minutes of both frogs' income in play.
-        Assert.InRange(save.CurrentGold, 873, 893);
+        // 100 + adult 6/min for the hour (360) + the grown frog 6/min x 1.02 for 3500 s (357),
+        // then 5 minutes of both frogs' income in play (60.6), and the seconds the start took.
+        Assert.InRange(save.CurrentGold, 877.5, 879.5);
     }
 
     [Fact]
@@ -107,6 +107,6 @@ public class RestartTests
         Assert.Contains("seconds passed 1728", output);
         var save = TheGame.ReadJson<GameSaveData>(TheGame.SavePath(home, "save_game.save"));
         // 100 + the adult for 12 h (4320) + the grown frog for 12 h less 100 s, then 5 minutes of play.
-        Assert.InRange(save.CurrentGold, 100 + 4320 + 4310 * 1.01 + 60, 100 + 4320 + 4310 * 1.05 + 63 + 1);
+        Assert.InRange(save.CurrentGold, 100 + 4320 + 4310 * 1.02 + 60.6, 100 + 4320 + 4310 * 1.02 + 60.6 + 1);
     }
 }
