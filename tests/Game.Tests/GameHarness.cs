@@ -163,6 +163,13 @@ public static class Player
                 TheGame.Click(Child<BaseButton>(options, "StartButton"));
             else if (Game.scenes.global.GlobalPopupManager.CurrentlyHasPopup)
                 TheGame.Tap("Back");
+            else if (Game.scenes.global.GlobalFrogManager.HasPendingFrogs())
+            {
+                // Pending frogs show when a popup closes: open and close the frog list.
+                ClickUI("CurrentFrogsButton");
+                TheGame.Seconds(0.5);
+                TheGame.Tap("Back");
+            }
             else
                 break;
         }

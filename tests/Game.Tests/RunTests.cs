@@ -1,0 +1,85 @@
+using System.Linq;
+using Game.scenes.global;
+using Game.scenes.global.ui.pop_ups;
+using Game.scenes.global.ui.pop_ups.frogs;
+using Godot;
+using Xunit;
+
+namespace FrogTanks.Tests;
+
+[Collection("game")]
+public class RunTests
+{
+    [Fact]
+    public void PassiveIncomeIsCurrentIncomePerMinuteScaledByFrogIncome()
+    {
+        Player.Settle();
+        if (!Player.TankFrogs.Any(f => f.TimeLeftUntilGrown <= 0))
+            Player.AddAdultFrogs(1);
+        var save = Player.Save;
+        double perMinute = save.Stats["CURRENT_INCOME"] * (1 + save.Stats["FROG_INCOME"] / 100);
+        Assert.True(perMinute > 0);
+        double gold = save.CurrentGold;
+        TheGame.Seconds(60);
+        Assert.Equal(perMinute, save.CurrentGold - gold, 3);
+    }
+
+    private static void ResetRun()
+    {
+        Player.Settle();
+        Player.ClickUI("OptionsButton");
+        TheGame.Seconds(0.5);
+        var options = Player.Popup<OptionsPopup>();
+        TheGame.Click(Player.Child<BaseButton>(options, "OptionsButton"));
+        TheGame.Click(Player.Child<BaseButton>(options, "ResetPageButton"));
+        TheGame.Click(Player.Child<BaseButton>(options, "ResetPageYesButton"));
+        TheGame.Seconds(3);
+        Player.Settle();
+    }
+
+    [Fact]
+    public void SellingTheLastFrogWithUnderTenGoldQueuesASafetyFrog()
+    {
+        ResetRun();
+        var frog = Assert.Single(Player.Save.Frogs);
+        Assert.False(frog.Pending);
+        Player.Save.CurrentGold = 0;
+        Player.ClickUI("CurrentFrogsButton");
+        TheGame.Seconds(0.5);
+        var sell = Player.Child<BaseButton>(GlobalFrogManager.FrogCards[frog.Id], "SellButton");
+        TheGame.Click(sell);
+        TheGame.Click(sell);
+        var safety = Assert.Single(Player.Save.Frogs);
+        Assert.True(safety.Pending);
+        Assert.Equal("TREE_FROG_1", safety.FrogDataId);
+        Player.Settle();
+    }
+
+    [Fact]
+    public void PrestigeStartsANewRunOneHigherAndRaisesLaterFrogsStats()
+    {
+        Player.Settle();
+        var objectives = Player.Save.Objectives.ToDictionary(p => p.Key, p => p.Value);
+        double prestige = Player.Save.Stats["PRESTIGE"];
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        var shop = Player.Popup<ShopPopup>();
+        TheGame.Click(Player.Child<BaseButton>(shop, "PrestigeButton"));
+        TheGame.Click(Player.Child<BaseButton>(shop, "PrestigeYesButton"));
+        TheGame.Seconds(3);
+        Assert.Equal(prestige + 1, Player.Save.Stats["PRESTIGE"]);
+        Assert.Equal(objectives, Player.Save.Objectives);
+        Assert.Equal(GlobalDataManager.SetupDataRaw.StartingMoney, Player.Save.CurrentGold, 0);
+
+        // The safety frog grows with its quality raised by PrestigeFrogStatIncrease per prestige.
+        Player.Settle();
+        var frog = Player.Save.Frogs.Single();
+        TheGame.Seconds(frog.TimeLeftUntilGrown + 2);
+        Assert.False(frog.Pending, $"pending {frog.Pending} left {frog.TimeLeftUntilGrown} timers {GlobalFrogManager.FrogTimers.Count}");
+        var quality = Assert.Single(frog.Qualities);
+        var range = GlobalDataManager.QualityStatRangeDataRaw.Values.Single(r => r.QualityId == quality.QualityId && r.QualityStatId == quality.QualityType);
+        double increase = Player.Save.Stats["PRESTIGE"] * GlobalDataManager.SetupDataRaw.PrestigeFrogStatIncrease;
+        Assert.Equal(range.MinimumValue * (1 + increase / 100), quality.QualityValue, 6);
+        Player.Settle();
+    }
+}
