@@ -162,7 +162,10 @@ public static class Player
             else if (Popup<OptionsPopup>() is { } options)
                 TheGame.Click(Child<BaseButton>(options, "StartButton"));
             else if (Game.scenes.global.GlobalPopupManager.CurrentlyHasPopup)
+            {
+                Record();
                 TheGame.Tap("Back");
+            }
             else if (Game.scenes.global.GlobalFrogManager.HasPendingFrogs())
             {
                 // Pending frogs show when a popup closes: open and close the frog list.
@@ -174,6 +177,43 @@ public static class Player
                 break;
         }
         TheGame.Seconds(1);
+    }
+
+    /// <summary>The objective and new-frog popups that Settle saw and closed, in order.</summary>
+    public static readonly List<string> Seen = new();
+
+    private static void Record()
+    {
+        if (Popup<Game.scenes.global.ui.objective.ObjectivePopup>() is { } objective)
+            Seen.Add(Child<RichTextLabel>(objective, "ObjectiveTitleText").Text);
+        if (Popup<Game.scenes.global.ui.new_frog.NewFrogPopup>() is { } newFrog)
+            Seen.Add(string.Join("|", new[] { "FrogName", "Rarity", "PackName" }.Select(n => Child<RichTextLabel>(newFrog, n).Text)));
+    }
+
+    /// <summary>A player's click on a frog in the tank: Select released over it, reported by its pickable body.</summary>
+    public static void ClickFrog(Game.scenes.entities.FrogEntity frog)
+    {
+        Input.ParseInputEvent(new InputEventAction { Action = "Select", Pressed = true });
+        TheGame.Frames(1);
+        var release = new InputEventAction { Action = "Select", Pressed = false };
+        Input.ParseInputEvent(release);
+        TheGame.Frames(1);
+        frog.EmitSignal(CollisionObject2D.SignalName.InputEvent, TheGame.Tree.Root, release, 0);
+        TheGame.Frames(1);
+    }
+
+    /// <summary>Resets the run from the options' reset page.</summary>
+    public static void ResetRun()
+    {
+        Settle();
+        ClickUI("OptionsButton");
+        TheGame.Seconds(0.5);
+        var options = Popup<OptionsPopup>();
+        TheGame.Click(Child<BaseButton>(options, "OptionsButton"));
+        TheGame.Click(Child<BaseButton>(options, "ResetPageButton"));
+        TheGame.Click(Child<BaseButton>(options, "ResetPageYesButton"));
+        TheGame.Seconds(3);
+        Settle();
     }
 
     public static Game.scripts.Save.GameSaveData Save => Game.scenes.global.GlobalCurrentRunManager.SaveData;

@@ -24,23 +24,10 @@ public class RunTests
         Assert.Equal(perMinute, save.CurrentGold - gold, 3);
     }
 
-    private static void ResetRun()
-    {
-        Player.Settle();
-        Player.ClickUI("OptionsButton");
-        TheGame.Seconds(0.5);
-        var options = Player.Popup<OptionsPopup>();
-        TheGame.Click(Player.Child<BaseButton>(options, "OptionsButton"));
-        TheGame.Click(Player.Child<BaseButton>(options, "ResetPageButton"));
-        TheGame.Click(Player.Child<BaseButton>(options, "ResetPageYesButton"));
-        TheGame.Seconds(3);
-        Player.Settle();
-    }
-
     [Fact]
     public void SellingTheLastFrogWithUnderTenGoldQueuesASafetyFrog()
     {
-        ResetRun();
+        Player.ResetRun();
         var frog = Assert.Single(Player.Save.Frogs);
         Assert.False(frog.Pending);
         Player.Save.CurrentGold = 0;

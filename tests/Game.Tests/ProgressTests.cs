@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game.scenes.entities;
+using Game.scenes.global;
+using Game.scenes.global.ui.pop_ups;
+using Game.scenes.global.ui.pop_ups.achievements;
+using Game.scenes.global.ui.pop_ups.stat_values;
+using Game.scenes.global.ui.pop_ups.stats;
+using Game.scripts.Save;
+using Godot;
+using Xunit;
+
+namespace FrogTanks.Tests;
+
+[Collection("game")]
+public class ProgressTests
+{
+    [Fact]
+    public void AchievementsPopupShowsOneCardPerAchievementCompletedFirst()
+    {
+        Player.Settle();
+        Player.Save.CurrentGold = 2000;
+        Player.BuyPack("FROG_PACK_1");
+        Assert.True(Player.Save.Achievements["MONEY_1000"]);
+
+        Player.Settle();
+        Player.ClickUI("AchievementsButton");
+        TheGame.Seconds(0.5);
+        var popup = Player.Popup<AchievementsPopup>();
+        var cards = Player.Child<Node>(popup, "AchievementsHolder").GetChildren().OfType<AchievementCard>().ToList();
+        Assert.Equal(GlobalDataManager.AchievementDataRaw.Count, cards.Count);
+        var done = cards.Select(c => Player.Save.Achievements[c.AchievementData.Id]).ToList();
+        Assert.Equal(done.OrderByDescending(d => d), done);
+        Assert.Equal($"{done.Count(d => d)} achievements completed", Player.Child<RichTextLabel>(popup, "AchievementPercent").Text);
+        Player.Settle();
+    }
+
+    private static void SpawnFlies()
+    {
+        Input.ActionPress("CreateFly");
+        TheGame.Seconds(0.5);
+        Input.ActionRelease("CreateFly");
+        TheGame.Frames(2);
+    }
+
+    [Fact]
+    public void TutorialObjectivesStartInOrderAndEachCompletesOnItsEvent()
+    {
+        Player.Settle();
+        var steps = new (string Id, System.Action Act)[]
+        {
+            ("TUTORIAL_SPAWN_FLY", SpawnFlies),
+            ("BUY_FIRST_FROG", () => { Player.Save.CurrentGold += 10; Player.BuyPack("FROG_PACK_1"); }),
+            ("CLICK_PENDING_FROG", Player.Settle),
+            ("FIRST_FROG_GROWN", () => TheGame.Seconds(100)),
+            ("FROGGY_MODE_UNLOCKED", () => { }),
+            ("SELL_FROG", () =>
+            {
+                Player.Settle();
+                Player.ClickFrog(TheGame.All<FrogEntity>().First(f => f.FrogSaveData.TimeLeftUntilGrown <= 0));
+                TheGame.Seconds(1);
+                TheGame.Tap("Back");
+            }),
+        };
+        foreach (var (id, act) in steps)
+        {
+            if (GlobalObjectiveManager.IsObjectiveComplete(id))
+                continue;
+            Assert.True(GlobalObjectiveManager.IsObjectiveActive(id), id + " should be the active step");
+            Player.Seen.Clear();
+            act();
+            Assert.True(GlobalObjectiveManager.IsObjectiveComplete(id), id + " should be complete");
+            Player.Settle();
+            Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw[id].ObjectiveTitlePopupText}[/center]", Player.Seen);
+        }
+        Assert.True(Player.Save.Objectives.Keys.Count(k => steps.Any(s => s.Id == k)) == steps.Length);
+    }
+
+    [Fact]
+    public void FirstDiscoveriesShowTheirNewFrogPopupsInTurnAndTheUnlockPopups()
+    {
+        Player.ResetRun();
+        // Two more kinds queued as the safety frog is, so all three are new to this run.
+        GlobalFrogManager.AddPendingFrog(GlobalDataManager.FrogDataRaw["TREE_FROG_2"]);
+        GlobalFrogManager.AddPendingFrog(GlobalDataManager.FrogDataRaw["POND_FROG_1"]);
+        Player.Settle();
+        Player.Seen.Clear();
+        TheGame.Seconds(250);
+        Player.Settle();
+        foreach (var id in new[] { "TREE_FROG_1", "TREE_FROG_2", "POND_FROG_1" })
+        {
+            var data = GlobalDataManager.FrogDataRaw[id];
+            string name = $"[center]{data.Name}[/center]";
+            Assert.Contains(Player.Seen, s => s.StartsWith(name + "|") && s.EndsWith($"[center]{GlobalDataManager.ShopFrogPackDataRaw[data.ShopPackDataId].Name}[/center]"));
+        }
+        Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw["TANK_UNLOCKED"].ObjectiveTitlePopupText}[/center]", Player.Seen);
+        Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw["PACK_UNLOCKED"].ObjectiveTitlePopupText}[/center]", Player.Seen);
+    }
+
+    [Fact]
+    public void CroakpediaShowsEachPacksFrogsAndADiscoveredFrogsDetail()
+    {
+        Player.Settle();
+        if (!Player.Save.DiscoveredFrogs.Values.Any(v => v != null))
+            Player.AddAdultFrogs(1);
+        Player.ClickUI("CroakpediaButton");
+        TheGame.Seconds(0.5);
+        var popup = GlobalPopupManager.StatsPopup;
+        Assert.True(popup.Visible);
+        var packs = TheGame.All<StatPackCard>().Where(c => !c.IsQueuedForDeletion() && c.IsInsideTree()).ToList();
+        Assert.Equal(GlobalDataManager.ShopFrogPackDataRaw.Keys.Where(k => k != "ALL_FROGS_PACK").OrderBy(k => k), packs.Select(p => p.PackData.Id).OrderBy(k => k));
+        int discovered = Player.Save.DiscoveredFrogs.Values.Count(v => v != null);
+        Assert.Equal($"{discovered} - frogs discovered", Player.Child<RichTextLabel>(popup, "DiscoveredPercent").Text);
+        var icons = TheGame.All<StatFrogIcon>().Where(i => !i.IsQueuedForDeletion() && i.IsInsideTree()).ToList();
+        Assert.Equal(GlobalDataManager.FrogDataRaw.Count, icons.Count);
+        var found = icons.First(i => Player.Save.DiscoveredFrogs[i.FrogData.Id] != null);
+        TheGame.Click(found);
+        var detail = Player.Popup<StatFrogSelected>();
+        Assert.NotNull(detail);
+        Assert.Equal($"[center]{found.FrogData.Name}[/center]", Player.Child<RichTextLabel>(detail, "FrogName").Text);
+        var hidden = icons.FirstOrDefault(i => Player.Save.DiscoveredFrogs[i.FrogData.Id] == null);
+        TheGame.Tap("Back");
+        if (hidden != null)
+        {
+            int before = Player.PopupUI.GetChildren().OfType<StatFrogSelected>().Count(p => !p.IsQueuedForDeletion());
+            TheGame.Click(hidden);
+            Assert.Equal(before, Player.PopupUI.GetChildren().OfType<StatFrogSelected>().Count(p => !p.IsQueuedForDeletion()));
+        }
+        Player.Settle();
+    }
+
+    [Fact]
+    public void StatsPageOpensAndClosesAndAStatCardShowsItsStat()
+    {
+        Player.Settle();
+        Player.ClickUI("StatButton");
+        TheGame.Seconds(0.5);
+        var page = Player.Popup<StatValuePopup>();
+        Assert.NotNull(page);
+        TheGame.Click(Player.Child<BaseButton>(page, "BackButton"));
+        TheGame.Seconds(1);
+        Assert.False(GlobalPopupManager.CurrentlyHasPopup);
+
+        string Shown(string statId, double value)
+        {
+            Player.Save.Stats[statId] = value;
+            var card = ResourceLoader.Load<PackedScene>("res://scenes/global/ui/pop-ups/stat-values/StatCard.tscn").Instantiate<StatCard>();
+            card.StatData = GlobalDataManager.StatDataRaw[statId];
+            Player.PopupUI.AddChild(card);
+            string text = card.Visible ? Player.Child<RichTextLabel>(card, "Value").Text : null;
+            card.QueueFree();
+            return text;
+        }
+        double gold = Player.Save.Stats["FLY_VALUE"], percent = Player.Save.Stats["BURPED_FLY_VALUE"], plain = Player.Save.Stats["MAX_FROGS"], prestige = Player.Save.Stats["PRESTIGE"];
+        Assert.Equal("[center] $15000.50 [/center]", Shown("FLY_VALUE", 15000.5).Replace("15K", "15000.50"));
+        Assert.Equal("[center] %43 [/center]", Shown("BURPED_FLY_VALUE", 42.6));
+        Assert.Equal("[center] 3.46 [/center]", Shown("MAX_FROGS", 3.456));
+        Assert.Null(Shown("PRESTIGE", 0));
+        Player.Save.Stats["FLY_VALUE"] = gold;
+        Player.Save.Stats["BURPED_FLY_VALUE"] = percent;
+        Player.Save.Stats["MAX_FROGS"] = plain;
+        Player.Save.Stats["PRESTIGE"] = prestige;
+    }
+}
+
+public class AchievementRunTests
+{
+    /// <summary>
+    /// A save with two adult parents of epic quality breeding, two kinds of frog about to grow up
+    /// with epic qualities, and 2000 gold: playing it completes the achievements those earn.
+    /// </summary>
+    [Fact]
+    public void DiscoveryEpicMoneyAndBreedingAchievementsCompleteInPlay()
+    {
+        string home = TheGame.NewFolder();
+        TheGame.RunHost(home, 305, fps: 1);
+        string file = TheGame.SavePath(home, "save_game.save");
+        var save = TheGame.ReadJson<GameSaveData>(file);
+        FrogSaveData Frog(string id, string kind, int left, bool epicNow)
+        {
+            var frog = new FrogSaveData
+            {
+                Id = id, FrogDataId = kind, WorldId = "TANK_1", BornInWorldId = "TANK_1", RarityId = "COMMON",
+                PackPurchasedFrom = "FROG_PACK_1", TimeLeftUntilGrown = left, SellPrice = 20, BabySellPrice = 5,
+            };
+            var epic = new FrogSaveQuality { QualityId = "EPIC", QualityType = "LOCAL_FROG_INCOME_VALUE_STAT", QualityValue = epicNow ? 10 : 0 };
+            if (epicNow) frog.Qualities.Add(epic); else frog.PendingQualities.Add(epic);
+            return frog;
+        }
+        var mum = Frog("mum", "TREE_FROG_1", 0, true);
+        var dad = Frog("dad", "TREE_FROG_1", 0, true);
+        mum.BreedingId = dad.BreedingId = "b1";
+        mum.HasBreed = dad.HasBreed = true;
+        save.Frogs = new List<FrogSaveData> { mum, dad, Frog("a", "TREE_FROG_1", 20, false), Frog("b", "TREE_FROG_2", 20, false) };
+        save.Breedings = new Dictionary<string, BreedingSaveData>
+        {
+            ["b1"] = new BreedingSaveData { Id = "b1", TankId = "TANK_1", FrogSaveOneId = "mum", FrogSaveTwoId = "dad", TimeLeftUntilCompleted = 10, MaximumTime = 60 },
+        };
+        save.CurrentGold = 2000;
+        save.UnixSaveTime = (int)System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        TheGame.WriteJson(file, save);
+
+        TheGame.RunHost(home, 301, fps: 1);
+        var played = TheGame.ReadJson<GameSaveData>(file);
+        foreach (var id in new[] { "MONEY_1000", "FROGS_DISCOVERED_2", "TREE_FROGS_PACK", "EPIC_FROG_1", "BREED_1", "DOUBLE_EPIC_BREED" })
+            Assert.True(played.Achievements[id], id);
+        Assert.False(played.Achievements["GOLDEN_FLY_1"]);
+        Assert.Equal(1, played.TotalFrogsBreed);
+    }
+}
