@@ -7,6 +7,10 @@ using Game.scenes.global.ui.pop_ups;
 using Game.scenes.global.ui.pop_ups.pending_frogs;
 using Godot;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("FrogTanks.Tests.TutorialFirstOrderer", "Game.Tests")]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace FrogTanks.Tests;
 
@@ -125,6 +129,19 @@ public static class TheGame
 
 [CollectionDefinition("game", DisableParallelization = true)]
 public class GameCollection { }
+
+/// <summary>
+/// The tutorial collection runs before the other in-game tests: the tutorial's first step follows
+/// the first tank's World, which later tests replace (tank switches, resets).
+/// </summary>
+[CollectionDefinition("game: tutorial first", DisableParallelization = true)]
+public class TutorialCollection { }
+
+public class TutorialFirstOrderer : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+        collections.OrderBy(c => c.DisplayName.Contains("tutorial first") ? 0 : 1).ThenBy(c => c.DisplayName);
+}
 
 /// <summary>Steps a player takes, through the game's own buttons and actions.</summary>
 public static class Player

@@ -35,47 +35,6 @@ public class ProgressTests
         Player.Settle();
     }
 
-    private static void SpawnFlies()
-    {
-        Input.ActionPress("CreateFly");
-        TheGame.Seconds(0.5);
-        Input.ActionRelease("CreateFly");
-        TheGame.Frames(2);
-    }
-
-    [Fact]
-    public void TutorialObjectivesStartInOrderAndEachCompletesOnItsEvent()
-    {
-        Player.Settle();
-        var steps = new (string Id, System.Action Act)[]
-        {
-            ("TUTORIAL_SPAWN_FLY", SpawnFlies),
-            ("BUY_FIRST_FROG", () => { Player.Save.CurrentGold += 10; Player.BuyPack("FROG_PACK_1"); }),
-            ("CLICK_PENDING_FROG", Player.Settle),
-            ("FIRST_FROG_GROWN", () => TheGame.Seconds(100)),
-            ("FROGGY_MODE_UNLOCKED", () => { }),
-            ("SELL_FROG", () =>
-            {
-                Player.Settle();
-                Player.ClickFrog(TheGame.All<FrogEntity>().First(f => f.FrogSaveData.TimeLeftUntilGrown <= 0));
-                TheGame.Seconds(1);
-                TheGame.Tap("Back");
-            }),
-        };
-        foreach (var (id, act) in steps)
-        {
-            if (GlobalObjectiveManager.IsObjectiveComplete(id))
-                continue;
-            Assert.True(GlobalObjectiveManager.IsObjectiveActive(id), id + " should be the active step");
-            Player.Seen.Clear();
-            act();
-            Assert.True(GlobalObjectiveManager.IsObjectiveComplete(id), id + " should be complete");
-            Player.Settle();
-            Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw[id].ObjectiveTitlePopupText}[/center]", Player.Seen);
-        }
-        Assert.True(Player.Save.Objectives.Keys.Count(k => steps.Any(s => s.Id == k)) == steps.Length);
-    }
-
     [Fact]
     public void FirstDiscoveriesShowTheirNewFrogPopupsInTurnAndTheUnlockPopups()
     {
@@ -161,6 +120,52 @@ public class ProgressTests
         Player.Save.Stats["MAX_FROGS"] = plain;
         Player.Save.Stats["PRESTIGE"] = prestige;
     }
+}
+
+[Collection("game: tutorial first")]
+public class TutorialTests
+{
+    private static void SpawnFlies()
+    {
+        Input.ActionPress("CreateFly");
+        TheGame.Seconds(0.5);
+        Input.ActionRelease("CreateFly");
+        TheGame.Frames(2);
+    }
+
+    [Fact]
+    public void TutorialObjectivesStartInOrderAndEachCompletesOnItsEvent()
+    {
+        Player.Settle();
+        var steps = new (string Id, System.Action Act)[]
+        {
+            ("TUTORIAL_SPAWN_FLY", SpawnFlies),
+            ("BUY_FIRST_FROG", () => { Player.Save.CurrentGold += 10; Player.BuyPack("FROG_PACK_1"); }),
+            ("CLICK_PENDING_FROG", Player.Settle),
+            ("FIRST_FROG_GROWN", () => TheGame.Seconds(100)),
+            ("FROGGY_MODE_UNLOCKED", () => { }),
+            ("SELL_FROG", () =>
+            {
+                Player.Settle();
+                Player.ClickFrog(TheGame.All<FrogEntity>().First(f => f.FrogSaveData.TimeLeftUntilGrown <= 0));
+                TheGame.Seconds(1);
+                TheGame.Tap("Back");
+            }),
+        };
+        foreach (var (id, act) in steps)
+        {
+            if (GlobalObjectiveManager.IsObjectiveComplete(id))
+                continue;
+            Assert.True(GlobalObjectiveManager.IsObjectiveActive(id), id + " should be the active step");
+            Player.Seen.Clear();
+            act();
+            Assert.True(GlobalObjectiveManager.IsObjectiveComplete(id), id + " should be complete");
+            Player.Settle();
+            Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw[id].ObjectiveTitlePopupText}[/center]", Player.Seen);
+        }
+        Assert.True(Player.Save.Objectives.Keys.Count(k => steps.Any(s => s.Id == k)) == steps.Length);
+    }
+
 }
 
 public class AchievementRunTests
