@@ -31,13 +31,6 @@ namespace Godot
 
         public Vector2 Position { get; set; }
         public Vector2 Scale { get; set; } = Vector2.One;
-        public Vector2 Size { get; set; }
-
-        public Vector2 GlobalPosition
-        {
-            get => GetParent() is Control p ? p.GlobalPosition + Position : Position;
-            set => Position = GetParent() is Control p ? value - p.GlobalPosition : value;
-        }
 
         public void AddThemeConstantOverride(StringName name, int constant) => constantOverrides[name] = constant;
 

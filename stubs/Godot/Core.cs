@@ -113,12 +113,6 @@ namespace Godot
         internal void ConnectRaw(string signal, Action<Variant[]> raw, bool oneShot) =>
             Connections(signal).Add(new Connection { Raw = raw, OneShot = oneShot });
 
-        public Error Connect(StringName signal, Callable callable, uint flags = 0)
-        {
-            AddSignalHandler(signal, callable.Delegate);
-            return Error.Ok;
-        }
-
         public Error EmitSignal(StringName signal, params Variant[] args)
         {
             if (IsFreed || !signals.TryGetValue(signal, out var list) || list.Count == 0)
@@ -266,10 +260,7 @@ namespace Godot
 
         internal static object Invoke(Delegate handler, Variant[] args)
         {
-            var parameters = handler.Method.GetParameters();
-            // Closed static delegates carry their first argument; the invoke signature counts.
-            var invoke = handler.GetType().GetMethod("Invoke");
-            parameters = invoke.GetParameters();
+            var parameters = handler.GetType().GetMethod("Invoke").GetParameters();
             var values = new object[parameters.Length];
             for (int i = 0; i < parameters.Length; i++)
                 values[i] = i < args.Length ? Variant.ConvertTo(args[i].Obj, parameters[i].ParameterType) : null;

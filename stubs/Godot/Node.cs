@@ -25,7 +25,6 @@ namespace Godot
         private SceneTree tree;
         private bool ready;
         private bool processEnabled = true;
-        private bool physicsProcessEnabled = true;
         private StringName name = "";
         internal bool QueuedForDeletion;
 
@@ -73,15 +72,9 @@ namespace Godot
 
         public Array<Node> GetChildren(bool includeInternal = false) => new(children);
 
-        public int GetIndex() => parent?.children.IndexOf(this) ?? -1;
-
         public double GetPhysicsProcessDeltaTime() => Engine.PhysicsDelta;
 
-        public double GetProcessDeltaTime() => Engine.ProcessDelta;
-
         public void SetProcess(bool enable) => processEnabled = enable;
-
-        public void SetPhysicsProcess(bool enable) => physicsProcessEnabled = enable;
 
         public Tween CreateTween() => GetTree().CreateTween(this);
 
@@ -178,10 +171,6 @@ namespace Godot
             return current;
         }
 
-        public T GetNodeOrNull<T>(NodePath path) where T : class => GetNodeOrNull(path) as T;
-
-        public bool HasNode(NodePath path) => GetNodeOrNull(path) != null;
-
         public NodePath GetPath()
         {
             var names = new List<string>();
@@ -271,8 +260,7 @@ namespace Godot
             if (!IsInstanceValid(this) || tree == null)
                 return;
             InternalPhysicsProcess(delta);
-            if (physicsProcessEnabled)
-                Engine.Guard(() => _PhysicsProcess(delta));
+            Engine.Guard(() => _PhysicsProcess(delta));
         }
 
         internal IEnumerable<Node> Children => children;

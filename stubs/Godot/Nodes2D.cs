@@ -27,9 +27,6 @@ namespace Godot
 
         public Vector2 GetGlobalMousePosition() => Input.MousePosition;
 
-        public void Show() => Visible = true;
-        public void Hide() => Visible = false;
-
         public bool IsVisibleInTree()
         {
             for (Node n = this; n != null; n = n.GetParent())
@@ -190,7 +187,6 @@ namespace Godot
         public AudioStream Stream { get; set; }
         public float VolumeDb { get; set; }
         public float PitchScale { get; set; } = 1;
-        public StringName Bus { get; set; } = "Master";
 
         /// <summary>No audio device: the sound plays silently and ends at once.</summary>
         public void Play(float fromPosition = 0) => Engine.Defer(this, () => EmitSignal(SignalName.Finished));
@@ -212,7 +208,6 @@ namespace Godot
         public AudioStream Stream { get; set; }
         public float VolumeDb { get; set; }
         public float PitchScale { get; set; } = 1;
-        public StringName Bus { get; set; } = "Master";
 
         /// <summary>No audio device: the sound plays silently and ends at once.</summary>
         public void Play(float fromPosition = 0) => Engine.Defer(this, () => EmitSignal(SignalName.Finished));
@@ -240,15 +235,9 @@ namespace Godot
 
         public float SpeedScale { get; set; } = 1;
 
-        public StringName CurrentAnimation => playing ?? "";
-
-        public bool IsPlaying() => playing != null;
-
         /// <summary>The scenes' animations are not here: a blank animation ends on the next frame.</summary>
         public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1, bool fromEnd = false) =>
             playing = name ?? "";
-
-        public void Stop(bool keepState = false) => playing = null;
 
         internal override void InternalProcess(double delta)
         {
@@ -293,8 +282,6 @@ namespace Godot
             running = false;
             TimeLeft = 0;
         }
-
-        public bool IsStopped() => !running;
 
         internal override void OnReadyInternal()
         {

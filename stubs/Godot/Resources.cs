@@ -288,8 +288,6 @@ namespace Godot
             return resource as T;
         }
 
-        public static bool Exists(string path) => Cache.ContainsKey(path) || File.Exists(ProjectSettings.GlobalizePath(path));
-
         private static Resource LoadUncached(string path, Type asked)
         {
             string extension = Path.GetExtension(path).ToLowerInvariant();
@@ -322,6 +320,5 @@ namespace Godot
 
         public static void PushWarning(string message) => Console.Error.WriteLine("WARNING: " + message);
 
-        public static void PushError(string message) => Console.Error.WriteLine("ERROR: " + message);
     }
 }

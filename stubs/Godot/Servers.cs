@@ -368,6 +368,5 @@ namespace Godot
 
         public bool CurrentIsDir() => currentIsDir;
 
-        public void ListDirEnd() => entries = null;
     }
 }
