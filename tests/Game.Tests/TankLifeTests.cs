@@ -125,6 +125,60 @@ public class TankLifeTests
     }
 
     [Fact]
+    public void TheAIRunsTheBestScoringTaskWaitsBetweenTasksAndStopsAfterTheCurrentOne()
+    {
+        Player.Settle();
+        Player.Save.CurrentGold += 10;
+        Player.BuyPack("FROG_PACK_1");
+        Player.Settle();
+        var frog = TheGame.All<FrogEntity>().Single(f => f.FrogSaveData == Player.Save.Frogs.Last());
+        frog.AIComponent.AddTask(Task("EAT_FLY", "EatFlyAITaskStrategy", "EatFlyAITaskRunner"));
+        frog.AIComponent.AddTask(Task("SCREAM", "ScreamAITaskStrategy", "ScreamAITaskRunner"));
+        var fly = SpawnFlyAt(frog.GlobalPosition + new Vector2(40, -40));
+        frog.EnemyDetectionComponent.EmitSignal(Area2D.SignalName.AreaEntered, fly);
+        var runners = frog.GetNode("AITaskRunnerComponent");
+
+        // With the fly in range (and never touched), eating (80-99) always beats screaming (0-14).
+        var started = new System.Collections.Generic.List<(int Frame, string Runner)>();
+        var ended = new System.Collections.Generic.List<int>();
+        AITaskRunner current = null;
+        for (int frame = 0; frame < 60 * 12; frame++)
+        {
+            TheGame.Frames(1);
+            var now = runners.GetChildren().OfType<AITaskRunner>().FirstOrDefault(r => !r.IsQueuedForDeletion());
+            if (now != current)
+            {
+                if (current != null)
+                    ended.Add(frame);
+                if (now != null)
+                    started.Add((frame, now.GetType().Name));
+                current = now;
+            }
+        }
+        Assert.True(started.Count >= 2, "the frog should have licked more than once");
+        Assert.All(started, s => Assert.Equal("EatFlyAITaskRunner", s.Runner));
+        // After a task the AI waits at least TimeAfterCompletingTaskToWait (0.7 s) before the next.
+        for (int i = 1; i < started.Count; i++)
+            Assert.True(started[i].Frame - ended[i - 1] >= 0.7 * 60 - 1, "no wait between tasks");
+
+        // Asked to stop mid-task: TasksStopped comes once the current task ends, and no task follows.
+        while (runners.GetChildren().OfType<AITaskRunner>().All(r => r.IsQueuedForDeletion()))
+            TheGame.Frames(1);
+        bool stopped = false;
+        AIComponent.TasksStoppedEventHandler onStopped = () => stopped = true;
+        frog.AIComponent.TasksStopped += onStopped;
+        frog.AIComponent.StopAfterCurrentTask();
+        Assert.False(stopped);
+        TheGame.Seconds(2);
+        Assert.True(stopped);
+        TheGame.Seconds(3);
+        Assert.DoesNotContain(runners.GetChildren().OfType<AITaskRunner>(), r => !r.IsQueuedForDeletion());
+        frog.AIComponent.TasksStopped -= onStopped;
+        frog.AIComponent.Start();
+        Player.Settle();
+    }
+
+    [Fact]
     public void FroggyModeTakesControlSpawnsAGoldenFlyAndBackReleasesIt()
     {
         Player.Settle();
