@@ -51,6 +51,22 @@ public class TankLifeTests
         Runner = ResourceLoader.Load<PackedScene>($"res://ai/{runner}.tscn"),
     };
 
+    /// <summary>
+    /// A new baby frog from a pack, given the AI tasks its scene would list: the game's own
+    /// eat-fly and scream strategies and runners.
+    /// </summary>
+    private static FrogEntity NewFrogThatEatsAndScreams()
+    {
+        Player.Settle();
+        Player.Save.CurrentGold += 10;
+        Player.BuyPack("FROG_PACK_1");
+        Player.Settle();
+        var frog = TheGame.All<FrogEntity>().Single(f => f.FrogSaveData == Player.Save.Frogs.Last());
+        frog.AIComponent.AddTask(Task("EAT_FLY", "EatFlyAITaskStrategy", "EatFlyAITaskRunner"));
+        frog.AIComponent.AddTask(Task("SCREAM", "ScreamAITaskStrategy", "ScreamAITaskRunner"));
+        return frog;
+    }
+
     [Fact]
     public void HoldingCreateFlySpawnsAFlyEvery015SecondsUpToFiftyAndQueuedFliesFollow()
     {
@@ -83,14 +99,7 @@ public class TankLifeTests
     [Fact]
     public void AFrogWithAFlyInRangeLicksItForGoldAndGrowthAndBurpedFliesPayMore()
     {
-        Player.Settle();
-        Player.Save.CurrentGold += 10;
-        Player.BuyPack("FROG_PACK_1");
-        Player.Settle();
-        var frog = TheGame.All<FrogEntity>().Single(f => f.FrogSaveData == Player.Save.Frogs.Last());
-        // The frog's scene would list its AI tasks; the game's own eat-fly and scream strategies and runners.
-        frog.AIComponent.AddTask(Task("EAT_FLY", "EatFlyAITaskStrategy", "EatFlyAITaskRunner"));
-        frog.AIComponent.AddTask(Task("SCREAM", "ScreamAITaskStrategy", "ScreamAITaskRunner"));
+        var frog = NewFrogThatEatsAndScreams();
         var stats = Player.Save.Stats;
 
         foreach (bool burped in new[] { false, true })
@@ -127,13 +136,7 @@ public class TankLifeTests
     [Fact]
     public void TheAIRunsTheBestScoringTaskWaitsBetweenTasksAndStopsAfterTheCurrentOne()
     {
-        Player.Settle();
-        Player.Save.CurrentGold += 10;
-        Player.BuyPack("FROG_PACK_1");
-        Player.Settle();
-        var frog = TheGame.All<FrogEntity>().Single(f => f.FrogSaveData == Player.Save.Frogs.Last());
-        frog.AIComponent.AddTask(Task("EAT_FLY", "EatFlyAITaskStrategy", "EatFlyAITaskRunner"));
-        frog.AIComponent.AddTask(Task("SCREAM", "ScreamAITaskStrategy", "ScreamAITaskRunner"));
+        var frog = NewFrogThatEatsAndScreams();
         var fly = SpawnFlyAt(frog.GlobalPosition + new Vector2(40, -40));
         frog.EnemyDetectionComponent.EmitSignal(Area2D.SignalName.AreaEntered, fly);
         var runners = frog.GetNode("AITaskRunnerComponent");
