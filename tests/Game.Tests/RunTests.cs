@@ -43,6 +43,36 @@ public class RunTests
     }
 
     [Fact]
+    public void NoSafetyFrogAtTenGoldButOneWhenAPurchaseLeavesLess()
+    {
+        Player.ResetRun();
+        var frog = Assert.Single(Player.Save.Frogs);
+        Player.Save.CurrentGold = frog.BabySellPrice >= 10 ? 0 : 10 - frog.BabySellPrice;
+        Player.ClickUI("CurrentFrogsButton");
+        TheGame.Seconds(0.5);
+        var sell = Player.Child<BaseButton>(GlobalFrogManager.FrogCards[frog.Id], "SellButton");
+        TheGame.Click(sell);
+        TheGame.Click(sell);
+        Assert.Empty(Player.Save.Frogs);
+        Player.Settle();
+
+        // The max-frogs upgrade (unlocked by the finished tutorial) leaves under 10 gold.
+        Player.Save.Objectives.TryAdd("SELL_FROG", true);
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
+        Player.Settle();
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "UpgradeButton"));
+        var upgrade = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        Player.Save.CurrentGold = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"].Price + 5;
+        TheGame.Click(Player.Child<BaseButton>(upgrade, "BuyButton"));
+        var safety = Assert.Single(Player.Save.Frogs);
+        Assert.True(safety.Pending);
+        Player.Settle();
+    }
+
+    [Fact]
     public void PrestigeStartsANewRunOneHigherAndRaisesLaterFrogsStats()
     {
         Player.Settle();
