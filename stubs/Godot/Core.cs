@@ -127,7 +127,7 @@ namespace Godot
                 {
                     if (connection.Raw != null)
                         connection.Raw(args);
-                    else if (!(connection.Handler.Target is GodotObject target && target.IsFreed))
+                    else if (!Callable.TargetFreed(connection.Handler))
                         Callable.Invoke(connection.Handler, args);
                 });
             }
@@ -175,8 +175,6 @@ namespace Godot
         }
 
         public void Set(StringName property, Variant value) => SetIndexed(property.ToString(), value);
-
-        public Variant Get(StringName property) => GetIndexed(property.ToString());
 
         internal virtual void SetIndexed(string path, Variant value)
         {
@@ -254,7 +252,10 @@ namespace Godot
         public static Callable From(Action action) => new Callable(action);
         public static Callable From<T0>(Action<T0> action) => new Callable(action);
 
-        internal bool IsTargetFreed => Delegate?.Target is GodotObject o && o.IsFreed;
+        internal bool IsTargetFreed => TargetFreed(Delegate);
+
+        /// <summary>A call whose target object was freed is dropped, as Godot drops it.</summary>
+        internal static bool TargetFreed(Delegate d) => d?.Target is GodotObject o && o.IsFreed;
 
         public Variant Call(params Variant[] args) => Variant.From(Invoke(Delegate, args));
 

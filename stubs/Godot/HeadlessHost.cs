@@ -32,7 +32,6 @@ namespace Godot
             if (!string.IsNullOrEmpty(mainScene))
             {
                 var main = ResourceLoader.Load<PackedScene>(mainScene).Instantiate<Node>();
-                Tree.CurrentScene = main;
                 Tree.Root.AddChild(main);
             }
             return Tree;

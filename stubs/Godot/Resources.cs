@@ -14,7 +14,6 @@ namespace Godot
     public partial class Resource : RefCounted
     {
         public string ResourcePath { get; set; } = "";
-        public string ResourceName { get; set; } = "";
 
         public void TakeOverPath(string path)
         {

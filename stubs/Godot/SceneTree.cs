@@ -22,20 +22,12 @@ namespace Godot
             remove => RemoveSignalHandler(SignalName.ProcessFrame, value);
         }
 
-        public event Action PhysicsFrame
-        {
-            add => AddSignalHandler(SignalName.PhysicsFrame, value);
-            remove => RemoveSignalHandler(SignalName.PhysicsFrame, value);
-        }
-
         internal static SceneTree Instance;
 
         private readonly List<SceneTreeTimer> timers = new();
         private readonly List<Tween> tweens = new();
 
         public Window Root { get; }
-
-        public Node CurrentScene { get; set; }
 
         public bool QuitRequested { get; private set; }
 
