@@ -41,6 +41,9 @@ namespace Godot
 
         public string SceneFilePath { get; set; } = "";
 
+        /// <summary>Found from anywhere in its owner's scene as <c>%Name</c>.</summary>
+        public bool UniqueNameInOwner { get; set; }
+
         public virtual void _EnterTree() { }
         public virtual void _ExitTree() { }
         public virtual void _Ready() { }
@@ -164,7 +167,9 @@ namespace Godot
             {
                 if (part == ".")
                     continue;
-                current = part == ".." ? current.parent : current.children.FirstOrDefault(c => c.Name == part);
+                current = part == ".." ? current.parent
+                    : part.StartsWith("%") ? (current.Owner ?? current).FindUnique(part.Substring(1))
+                    : current.children.FirstOrDefault(c => c.Name == part);
                 if (current == null)
                     return null;
             }
@@ -318,6 +323,20 @@ namespace Godot
                     break;
             }
             return root;
+        }
+
+        /// <summary>The node this one owns that is marked as a unique name, as the scene's <c>%Name</c> finds it.</summary>
+        private Node FindUnique(string uniqueName, Node under = null)
+        {
+            foreach (var child in (under ?? this).children)
+            {
+                if (child.Owner == this && child.UniqueNameInOwner && child.Name == uniqueName)
+                    return child;
+                var found = FindUnique(uniqueName, child);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         private Node FirstOfType(Type type)

@@ -121,11 +121,17 @@ namespace Godot
             public int Parent = -1;
             public string InstancePath;
             public Vector2? Position;
+            public bool Unique;
+            public List<(MemberInfo Member, Resource Value)> Resources;
         }
 
         private List<PackedNode> packed;
 
-        /// <summary>Packs a node and the descendants it owns; an owned node that is itself an instanced scene is kept as that instance.</summary>
+        /// <summary>
+        /// Packs a node and the descendants it owns, with their unique-name marks and the resources set
+        /// on their exported members; an owned node that is itself an instanced scene is kept as that
+        /// instance, with the nodes added under it.
+        /// </summary>
         public Error Pack(Node path)
         {
             packed = new List<PackedNode>();
@@ -142,10 +148,12 @@ namespace Godot
                 Parent = parent,
                 InstancePath = node != root && !string.IsNullOrEmpty(node.SceneFilePath) ? node.SceneFilePath : null,
                 Position = node is Node2D n2d ? n2d.Position : null,
+                Unique = node.UniqueNameInOwner,
+                Resources = Node.ExportedMembers(node.GetType())
+                    .Select(m => (m, (m is PropertyInfo p ? p.GetValue(node) : ((FieldInfo)m).GetValue(node)) as Resource))
+                    .Where(m => m.Item2 != null).ToList(),
             };
             packed.Add(entry);
-            if (entry.InstancePath != null)
-                return;
             int index = packed.Count - 1;
             foreach (var child in node.Children)
                 if (child.Owner == root)
@@ -175,6 +183,14 @@ namespace Godot
                 node.Name = entry.Name;
                 if (entry.Position is Vector2 position && node is Node2D n2d)
                     n2d.Position = position;
+                node.UniqueNameInOwner = entry.Unique;
+                foreach (var (member, value) in entry.Resources)
+                {
+                    if (member is PropertyInfo property)
+                        property.SetValue(node, value);
+                    else
+                        ((FieldInfo)member).SetValue(node, value);
+                }
                 if (entry.Parent >= 0)
                 {
                     nodes[entry.Parent].AddChild(node);

@@ -1,6 +1,7 @@
 // Stand-in for the parts of the GodotUtilities library (firebelley) that src/GodotUtilities lacks:
 // the [Node] and [Scene] attributes and the WireNodes() extension. WireNodes fills each [Node]
-// member from its path (by default a child named like the member); a node that a missing scene
+// member from its path (by default a child named like the member, else the scene's node of that
+// unique name, %Name, wherever the scene places it); a node that a missing scene
 // would hold is made there as a blank node of the member's type, a script class instanced as its
 // own scene (scene rules 1 and 2).
 using System;
@@ -38,7 +39,8 @@ namespace GodotUtilities
                 {
                     Type memberType = member is FieldInfo f ? f.FieldType : ((PropertyInfo)member).PropertyType;
                     string path = attribute.NodePath ?? member.Name;
-                    var node = n.GetNodeOrNull(path) ?? MakeNode(n, path, memberType);
+                    var node = n.GetNodeOrNull(path) ?? (path.Contains('/') ? null : n.GetNodeOrNull("%" + path))
+                        ?? MakeNode(n, path, memberType);
                     if (member is FieldInfo field)
                         field.SetValue(n, node);
                     else

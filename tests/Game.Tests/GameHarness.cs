@@ -242,7 +242,7 @@ public static class Player
         ClickUI("ShopButton");
         TheGame.Seconds(0.5);
         var shop = Popup<ShopPopup>();
-        TheGame.Click(Child<BaseButton>(shop, "FrogButton"));
+        TheGame.Click(Child<BaseButton>(shop, "%FrogButton"));
         var option = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == packId);
         TheGame.Click(Child<BaseButton>(option, "BuyButton"));
         TheGame.Tap("Back");

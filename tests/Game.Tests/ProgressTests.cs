@@ -9,6 +9,7 @@ using Game.scenes.global.ui.pop_ups.stats;
 using Game.scripts.Save;
 using Godot;
 using Xunit;
+using ZallaRo;
 
 namespace FrogTanks.Tests;
 
@@ -89,36 +90,44 @@ public class ProgressTests
     }
 
     [Fact]
-    public void StatsPageOpensAndClosesAndAStatCardShowsItsStat()
+    public void StatsPageShowsACardPerStatWithThePlayersValuesAlsoAfterAnUpgrade()
     {
-        Player.Settle();
-        Player.ClickUI("StatButton");
-        TheGame.Seconds(0.5);
-        var page = Player.Popup<StatValuePopup>();
-        Assert.NotNull(page);
-        TheGame.Click(Player.Child<BaseButton>(page, "BackButton"));
-        TheGame.Seconds(1);
-        Assert.False(GlobalPopupManager.CurrentlyHasPopup);
-
-        string Shown(string statId, double value)
+        Player.ResetRun();
+        void CheckPage()
         {
-            Player.Save.Stats[statId] = value;
-            var card = ResourceLoader.Load<PackedScene>("res://scenes/global/ui/pop-ups/stat-values/StatCard.tscn").Instantiate<StatCard>();
-            card.StatData = GlobalDataManager.StatDataRaw[statId];
-            Player.PopupUI.AddChild(card);
-            string text = card.Visible ? Player.Child<RichTextLabel>(card, "Value").Text : null;
-            card.QueueFree();
-            return text;
+            Player.ClickUI("StatButton");
+            TheGame.Seconds(0.5);
+            var page = Player.Popup<StatValuePopup>();
+            var cards = Player.Child<Node>(page, "StatHolder").GetChildren().OfType<StatCard>().ToDictionary(c => c.StatData.Id);
+            var files = System.IO.Directory.GetFiles(System.IO.Path.Combine(TheGame.ProjectDir, "data", "stats")).OrderBy(f => f, System.StringComparer.Ordinal);
+            Assert.Equal(files.Select(System.IO.Path.GetFileNameWithoutExtension), cards.Keys);
+            string Value(string id) => Player.Child<RichTextLabel>(cards[id], "Value").Text;
+            var stats = Player.Save.Stats;
+            Assert.Equal($"[center] {stats["MAX_FROGS"]} [/center]", Value("MAX_FROGS"));
+            Assert.Equal($"[center] ${GlobalDoubleFormatter.DisplayFormat(stats["FLY_VALUE"])} [/center]", Value("FLY_VALUE"));
+            Assert.Equal($"[center] %{stats["BURPED_FLY_VALUE"]} [/center]", Value("BURPED_FLY_VALUE"));
+            Assert.All(cards.Values.Where(c => c.StatData.Id != "PRESTIGE"), c => Assert.Equal(c.StatData.Name, Player.Child<RichTextLabel>(c, "Title").Text));
+            Assert.Equal(0, stats["PRESTIGE"]);
+            Assert.False(cards["PRESTIGE"].Visible);
+            TheGame.Click(Player.Child<BaseButton>(page, "BackButton"));
+            TheGame.Seconds(1);
+            Assert.False(GlobalPopupManager.CurrentlyHasPopup);
         }
-        double gold = Player.Save.Stats["FLY_VALUE"], percent = Player.Save.Stats["BURPED_FLY_VALUE"], plain = Player.Save.Stats["MAX_FROGS"], prestige = Player.Save.Stats["PRESTIGE"];
-        Assert.Equal("[center] $15000.50 [/center]", Shown("FLY_VALUE", 15000.5).Replace("15K", "15000.50"));
-        Assert.Equal("[center] %43 [/center]", Shown("BURPED_FLY_VALUE", 42.6));
-        Assert.Equal("[center] 3.46 [/center]", Shown("MAX_FROGS", 3.456));
-        Assert.Null(Shown("PRESTIGE", 0));
-        Player.Save.Stats["FLY_VALUE"] = gold;
-        Player.Save.Stats["BURPED_FLY_VALUE"] = percent;
-        Player.Save.Stats["MAX_FROGS"] = plain;
-        Player.Save.Stats["PRESTIGE"] = prestige;
+        CheckPage();
+
+        Player.Save.Objectives.TryAdd("SELL_FROG", true);
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
+        Player.Settle();
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        var upgrade = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        double max = Player.Save.Stats["MAX_FROGS"];
+        Player.Save.CurrentGold = 1000;
+        TheGame.Click(Player.Child<BaseButton>(upgrade, "BuyButton"));
+        Assert.True(Player.Save.Stats["MAX_FROGS"] > max);
+        Player.Settle();
+        CheckPage();
     }
 }
 

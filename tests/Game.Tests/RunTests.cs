@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Game.scenes.global;
 using Game.scenes.global.ui.pop_ups;
@@ -63,7 +65,6 @@ public class RunTests
         Player.Settle();
         Player.ClickUI("ShopButton");
         TheGame.Seconds(0.5);
-        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "UpgradeButton"));
         var upgrade = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
         Player.Save.CurrentGold = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"].Price + 5;
         TheGame.Click(Player.Child<BaseButton>(upgrade, "BuyButton"));
@@ -73,15 +74,61 @@ public class RunTests
     }
 
     [Fact]
-    public void PrestigeStartsANewRunOneHigherAndRaisesLaterFrogsStats()
+    public void PrestigeUnlocksAtEnoughFrogsDiscoveredThenStartsANewRunOneHigherAndRaisesLaterFrogsStats()
     {
+        var errors = new StringWriter();
+        var stderr = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            Prestige();
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        Assert.DoesNotContain("Exception", errors.ToString());
+    }
+
+    private static void Prestige()
+    {
+        Player.ResetRun();
+        // Every kind but the second pack's found, as a save that has found them holds it; the tank reload rebuilds the shop.
+        foreach (var kind in Player.Save.DiscoveredFrogs.Keys.Where(k => k != "POND_FROG_1").ToList())
+            Player.Save.DiscoveredFrogs[kind] ??= "COMMON";
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
         Player.Settle();
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        var shop = Player.Popup<ShopPopup>();
+        Assert.True(Player.Child<Control>(shop, "MainPage").Visible);
+        Assert.False(Player.Child<Control>(shop, "FrogPage").Visible);
+        int needed = GlobalDataManager.SetupDataRaw.PrestigeNeededFrogsDiscovered - Player.Save.DiscoveredFrogs.Values.Count(v => v != null);
+        Assert.True(needed > 0);
+        Assert.Equal($"[center]Discover {needed} more frogs[/center]", Player.Child<RichTextLabel>(shop, "PrestigeFrogCount").Text);
+        TheGame.Click(Player.Child<BaseButton>(shop, "%PrestigeButton"));
+        Assert.False(Player.Child<Control>(shop, "PrestigePage").Visible);
+        TheGame.Tap("Back");
+        TheGame.Seconds(1);
+        Assert.False(GlobalPopupManager.CurrentlyHasPopup);
+
+        // The last kind, grown, unlocks prestige.
+        Player.Seen.Clear();
+        Player.Save.CurrentGold += GlobalDataManager.ShopFrogPackDataRaw["FROG_PACK_2"].Price;
+        Player.BuyPack("FROG_PACK_2");
+        Player.Settle();
+        TheGame.Seconds(Player.Save.Frogs.Last().TimeLeftUntilGrown + 2);
+        Player.Settle();
+        Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw["PRESTIGE_UNLOCKED"].ObjectiveTitlePopupText}[/center]", Player.Seen);
+
         var objectives = Player.Save.Objectives.ToDictionary(p => p.Key, p => p.Value);
         double prestige = Player.Save.Stats["PRESTIGE"];
         Player.ClickUI("ShopButton");
         TheGame.Seconds(0.5);
-        var shop = Player.Popup<ShopPopup>();
-        TheGame.Click(Player.Child<BaseButton>(shop, "PrestigeButton"));
+        shop = Player.Popup<ShopPopup>();
+        TheGame.Click(Player.Child<BaseButton>(shop, "%PrestigeButton"));
+        Assert.True(Player.Child<Control>(shop, "PrestigePage").Visible);
         TheGame.Click(Player.Child<BaseButton>(shop, "PrestigeYesButton"));
         TheGame.Seconds(3);
         Assert.Equal(prestige + 1, Player.Save.Stats["PRESTIGE"]);

@@ -24,7 +24,7 @@ public class ShopTests
 
         Player.ClickUI("ShopButton");
         TheGame.Seconds(0.5);
-        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "FrogButton"));
+        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "%FrogButton"));
         var option = TheGame.All<ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == "FROG_PACK_1");
         double gold = Player.Save.CurrentGold;
         TheGame.Click(Player.Child<BaseButton>(option, "BuyButton"));
@@ -97,8 +97,6 @@ public class ShopTests
         var upgrade = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"];
         Player.ClickUI("ShopButton");
         TheGame.Seconds(0.5);
-        var shop = Player.Popup<ShopPopup>();
-        TheGame.Click(Player.Child<BaseButton>(shop, "UpgradeButton"));
         var option = TheGame.All<ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
         var buy = Player.Child<BaseButton>(option, "BuyButton");
         Player.Save.CurrentGold = 100000;

@@ -48,6 +48,7 @@ public class RestartTests
         string home = TheGame.NewFolder();
         string first = TheGame.RunHost(home, 305, fps: 1);
         Assert.Contains("[GAME MODE] Playing Release", first);
+        Assert.DoesNotContain("Exception", first);
         Assert.Contains("save local successful", first);
         var saved = TheGame.ReadJson<GameSaveData>(TheGame.SavePath(home, "save_game.save"));
         var safetyFrog = Assert.Single(saved.Frogs);

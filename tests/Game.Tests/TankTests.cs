@@ -32,7 +32,7 @@ public class TankTests
         string purchased = null;
         GlobalCurrentRunManager.TankPurchasedEventHandler handler = id => purchased = id;
         GlobalCurrentRunManager.Instance.TankPurchased += handler;
-        OpenShopPage("NewTanksButton");
+        OpenShopPage("%NewTanksButton");
         ShopTankPurchaseOption Option(string id) => TheGame.All<ShopTankPurchaseOption>().Single(o => !o.IsQueuedForDeletion() && o.TankData.Id == id);
 
         var tank4 = GlobalDataManager.TankDataRaw["TANK_4"];

@@ -110,13 +110,6 @@ public partial class BreedingPopup : MarginContainer, IInputHandler
             return;
         }
 
-        // A parent chosen earlier for this slot goes back to the list.
-        var previous = parent == 1 ? ParentOne : ParentTwo;
-        if (previous != null)
-        {
-            previous.SelectedForBreeding = false;
-        }
-
         SelectingParent = parent;
         GlobalCurrentRunManager.CurrentlySelectedFrogToBreed = null;
         GlobalEventManager.Raise("SELECT_FROG_BREEDING", null);
@@ -134,6 +127,13 @@ public partial class BreedingPopup : MarginContainer, IInputHandler
         if (selected == null)
         {
             return;
+        }
+
+        // A parent chosen earlier for this slot goes back to the list.
+        var previous = SelectingParent == 1 ? ParentOne : ParentTwo;
+        if (previous != null && previous != selected)
+        {
+            previous.SelectedForBreeding = false;
         }
 
         if (SelectingParent == 1)
@@ -205,7 +205,7 @@ public partial class BreedingPopup : MarginContainer, IInputHandler
     /// The baby is queued as a pending frog of the first parent's kind, pack and rarity, with the
     /// first quality of each parent as its pending qualities.
     /// </summary>
-    private void BreedingComplete(BreedingSaveData breeding)
+    private async void BreedingComplete(BreedingSaveData breeding)
     {
         var frogs = GlobalCurrentRunManager.SaveData.Frogs;
         var parents = new[] { breeding.FrogSaveOneId, breeding.FrogSaveTwoId }
@@ -232,6 +232,14 @@ public partial class BreedingPopup : MarginContainer, IInputHandler
         }
 
         GlobalObjectiveManager.DisplayBreedingComplete(breeding);
+
+        // The other completion handlers find the parents by their BreedingId, so it is cleared a
+        // frame later; the parents then show as mated.
+        await ToSignal(GetTree(), "process_frame");
+        foreach (var parent in parents)
+        {
+            parent.BreedingId = null;
+        }
     }
 
     public void HandleInputEvent(InputEvent input)
