@@ -233,6 +233,18 @@ public static class Player
         Settle();
     }
 
+    /// <summary>Opens the shop with its max-frogs upgrade unlocked: the tutorial's last step, as a finished save holds it; the tank reload rebuilds the shop.</summary>
+    public static Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption OpenShopAtTheUpgrade()
+    {
+        Save.Objectives["SELL_FROG"] = true;
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
+        Settle();
+        ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        return TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+    }
+
     public static Game.scripts.Save.GameSaveData Save => Game.scenes.global.GlobalCurrentRunManager.SaveData;
 
     /// <summary>Opens the shop's frog page and presses a pack's buy button (gold is the caller's to arrange).</summary>

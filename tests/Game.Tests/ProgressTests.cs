@@ -115,13 +115,7 @@ public class ProgressTests
         }
         CheckPage();
 
-        Player.Save.Objectives.TryAdd("SELL_FROG", true);
-        TheGame.Tap("Tank1");
-        TheGame.Seconds(3);
-        Player.Settle();
-        Player.ClickUI("ShopButton");
-        TheGame.Seconds(0.5);
-        var upgrade = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        var upgrade = Player.OpenShopAtTheUpgrade();
         double max = Player.Save.Stats["MAX_FROGS"];
         Player.Save.CurrentGold = 1000;
         TheGame.Click(Player.Child<BaseButton>(upgrade, "BuyButton"));

@@ -59,13 +59,7 @@ public class RunTests
         Player.Settle();
 
         // The max-frogs upgrade (unlocked by the finished tutorial) leaves under 10 gold.
-        Player.Save.Objectives.TryAdd("SELL_FROG", true);
-        TheGame.Tap("Tank1");
-        TheGame.Seconds(3);
-        Player.Settle();
-        Player.ClickUI("ShopButton");
-        TheGame.Seconds(0.5);
-        var upgrade = TheGame.All<Game.scenes.global.ui.pop_ups.shop.ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        var upgrade = Player.OpenShopAtTheUpgrade();
         Player.Save.CurrentGold = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"].Price + 5;
         TheGame.Click(Player.Child<BaseButton>(upgrade, "BuyButton"));
         var safety = Assert.Single(Player.Save.Frogs);

@@ -87,17 +87,8 @@ public class ShopTests
     public void MaxFrogsUpgradeRaisesMaxFrogsAndItsPriceUpToItsLimit()
     {
         Player.Settle();
-        if (!GlobalObjectiveManager.IsObjectiveComplete("SELL_FROG"))
-        {
-            // The tutorial's last step, as a finished save holds it; the tank reload rebuilds the shop.
-            Player.Save.Objectives["SELL_FROG"] = true;
-            TheGame.Tap("Tank1");
-            TheGame.Seconds(3);
-        }
         var upgrade = GlobalDataManager.UpgradeDataRaw["MAX_FROGS_UPGRADE"];
-        Player.ClickUI("ShopButton");
-        TheGame.Seconds(0.5);
-        var option = TheGame.All<ShopUpgradeOption>().Single(o => !o.IsQueuedForDeletion());
+        var option = Player.OpenShopAtTheUpgrade();
         var buy = Player.Child<BaseButton>(option, "BuyButton");
         Player.Save.CurrentGold = 100000;
         double max = Player.Save.Stats["MAX_FROGS"];
