@@ -140,6 +140,9 @@ public class TankLifeTests
         var fly = SpawnFlyAt(frog.GlobalPosition + new Vector2(40, -40));
         frog.EnemyDetectionComponent.EmitSignal(Area2D.SignalName.AreaEntered, fly);
         var runners = frog.GetNode("AITaskRunnerComponent");
+        // A scream chosen before the fly came into range runs out first.
+        while (runners.GetChildren().OfType<AITaskRunner>().Any(r => !r.IsQueuedForDeletion()))
+            TheGame.Frames(1);
 
         // With the fly in range (and never touched), eating (80-99) always beats screaming (0-14).
         var started = new System.Collections.Generic.List<(int Frame, string Runner)>();
