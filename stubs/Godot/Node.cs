@@ -279,8 +279,7 @@ namespace Godot
             foreach (var member in ExportedMembers(GetType()))
             {
                 Type type = member is PropertyInfo p ? p.PropertyType : ((FieldInfo)member).FieldType;
-                object value = member is PropertyInfo pi ? pi.GetValue(this) : ((FieldInfo)member).GetValue(this);
-                if (value != null)
+                if (ExportedValue(member, this) != null)
                     continue;
                 object filled = null;
                 if (typeof(Node).IsAssignableFrom(type))
@@ -292,13 +291,20 @@ namespace Godot
                 {
                     filled = type.IsArray ? System.Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type);
                 }
-                if (filled == null)
-                    continue;
-                if (member is PropertyInfo prop && prop.CanWrite)
-                    prop.SetValue(this, filled);
-                else if (member is FieldInfo field)
-                    field.SetValue(this, filled);
+                if (filled != null)
+                    SetExported(member, this, filled);
             }
+        }
+
+        internal static object ExportedValue(MemberInfo member, Node node) =>
+            member is PropertyInfo property ? property.GetValue(node) : ((FieldInfo)member).GetValue(node);
+
+        internal static void SetExported(MemberInfo member, Node node, object value)
+        {
+            if (member is PropertyInfo property && property.CanWrite)
+                property.SetValue(node, value);
+            else if (member is FieldInfo field)
+                field.SetValue(node, value);
         }
 
         internal static IEnumerable<MemberInfo> ExportedMembers(Type type)

@@ -150,7 +150,7 @@ namespace Godot
                 Position = node is Node2D n2d ? n2d.Position : null,
                 Unique = node.UniqueNameInOwner,
                 Resources = Node.ExportedMembers(node.GetType())
-                    .Select(m => (m, (m is PropertyInfo p ? p.GetValue(node) : ((FieldInfo)m).GetValue(node)) as Resource))
+                    .Select(m => (m, Node.ExportedValue(m, node) as Resource))
                     .Where(m => m.Item2 != null).ToList(),
             };
             packed.Add(entry);
@@ -185,12 +185,7 @@ namespace Godot
                     n2d.Position = position;
                 node.UniqueNameInOwner = entry.Unique;
                 foreach (var (member, value) in entry.Resources)
-                {
-                    if (member is PropertyInfo property)
-                        property.SetValue(node, value);
-                    else
-                        ((FieldInfo)member).SetValue(node, value);
-                }
+                    Node.SetExported(member, node, value);
                 if (entry.Parent >= 0)
                 {
                     nodes[entry.Parent].AddChild(node);
