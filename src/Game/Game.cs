@@ -208,7 +208,7 @@ public partial class Game : Node2D
 	
 	/// <summary>
 	/// Clears live frogs, cards, pending frogs and timers before fresh starting data replaces the
-	/// save.
+	/// save; pack and quality weights are then recalculated from the new stats.
 	/// </summary>
 	private void CompleteReset()
 	{
@@ -235,6 +235,9 @@ public partial class Game : Node2D
 		GlobalSaveManager.AddTanksUnlocked();
 		GlobalSaveManager.AddStats();
 		GlobalSaveManager.AddUpgrades();
+
+		GlobalDataManager.CalculatePacks();
+		GlobalDataManager.CalculateQuality();
 	}
 	
 	

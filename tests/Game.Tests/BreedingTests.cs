@@ -62,6 +62,7 @@ public class BreedingTests
         var breeding = Assert.Single(Player.Save.Breedings.Values);
         Assert.All(parents, p => Assert.Equal(breeding.Id, p.BreedingId));
 
+        Player.Seen.Clear();
         TheGame.Seconds(breeding.MaximumTime + 2);
         Assert.Empty(Player.Save.Breedings);
         Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
@@ -72,6 +73,7 @@ public class BreedingTests
         Assert.Equal(bred + 1, Player.Save.TotalFrogsBreed);
         Assert.True(Player.Save.Achievements["BREED_1"]);
         Player.Settle();
+        Assert.Contains($"[center]{GlobalDataManager.ObjectiveDataRaw["BREEDING_COMPLETE"].ObjectiveTitlePopupText}[/center]", Player.Seen);
 
         // The parents are mated: their cards offer Sell, Lock and Move again after a tank reload, and sell-all takes them.
         TheGame.Tap("Tank1");

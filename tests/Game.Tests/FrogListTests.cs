@@ -87,6 +87,30 @@ public class FrogListTests
     }
 
     [Fact]
+    public void TheSellBonusStatScalesBabyAndAdultPricesByItsPercent()
+    {
+        EnsureAdults(1);
+        Player.Save.CurrentGold += 10;
+        Player.BuyPack("FROG_PACK_1");
+        Player.Settle();
+        var adult = Player.TankFrogs.First(f => f.TimeLeftUntilGrown <= 0);
+        var baby = Player.TankFrogs.First(f => f.TimeLeftUntilGrown > 0);
+        // The stat changed as an upgrade changes it: set, then announced.
+        void SellBonus(double value)
+        {
+            Player.Save.Stats["FROG_SELL_MULTI"] = value;
+            GlobalEventManager.Raise("FROG_SELL_MULTI", new StatChangedEvent { NewValue = value });
+        }
+        SellBonus(0);
+        double adultPrice = adult.SellPrice, babyPrice = baby.BabySellPrice;
+        SellBonus(25);
+        Assert.Equal(adultPrice * 1.25, adult.SellPrice, 6);
+        Assert.Equal(babyPrice * 1.25, baby.BabySellPrice, 6);
+        SellBonus(0);
+        Player.Settle();
+    }
+
+    [Fact]
     public void SellAllSkipsLockedFrogsAndSellAllBabiesKeepsAdults()
     {
         EnsureAdults(2);

@@ -38,10 +38,27 @@ public class RunTests
         var sell = Player.Child<BaseButton>(GlobalFrogManager.FrogCards[frog.Id], "SellButton");
         TheGame.Click(sell);
         TheGame.Click(sell);
+        Assert.False(GlobalFrogManager.FrogTimers.ContainsKey(frog.Id), "the sold baby's timer stays listed");
         var safety = Assert.Single(Player.Save.Frogs);
         Assert.True(safety.Pending);
         Assert.Equal("TREE_FROG_1", safety.FrogDataId);
         Player.Settle();
+    }
+
+    [Fact]
+    public void AResetDropsTheOldRunsRarityBonusFromThePackOdds()
+    {
+        Player.Settle();
+        var pack = GlobalDataManager.Packs["FROG_PACK_1"];
+        double Total() => pack.AvailableFrogs.Last().AccumulatedWeight;
+        double plain = pack.FrogDatas.Sum(f => GlobalDataManager.GetRarityByFrogData(f).ShopDropWeight);
+        // The rarity stat raised as an upgrade raises it.
+        Player.Save.Stats["FROG_RARITY"] = 100;
+        GlobalEventManager.Raise("FROG_RARITY", new StatChangedEvent { NewValue = 100 });
+        Assert.True(Total() > plain);
+        Player.ResetRun();
+        Assert.Equal(0, Player.Save.Stats["FROG_RARITY"]);
+        Assert.Equal(plain, Total());
     }
 
     [Fact]

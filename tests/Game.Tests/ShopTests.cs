@@ -61,6 +61,33 @@ public class ShopTests
     }
 
     [Fact]
+    public void AQueuedFrogCountsOnceAgainstTheCapAfterTheTankReloads()
+    {
+        Player.Settle();
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
+        Player.Settle();
+        // A frog queued with no popup shown, as a finished breeding queues its baby; the reload recounts the tank.
+        GlobalFrogManager.AddPendingFrog(GlobalDataManager.FrogDataRaw["TREE_FROG_1"]);
+        TheGame.Tap("Tank1");
+        TheGame.Seconds(3);
+        double max = Player.Save.Stats["MAX_FROGS"];
+        Player.Save.Stats["MAX_FROGS"] = Player.Save.Frogs.Count(f => f.WorldId == GlobalCurrentRunManager.CurrentlyViewedWorld) + 1;
+        Player.Save.CurrentGold = 1000;
+        int frogs = Player.Save.Frogs.Count;
+        Player.ClickUI("ShopButton");
+        TheGame.Seconds(0.5);
+        TheGame.Click(Player.Child<BaseButton>(Player.Popup<ShopPopup>(), "%FrogButton"));
+        var buy = Player.Child<BaseButton>(TheGame.All<ShopFrogPackOption>().First(o => o.Pack.FrogPackData.Id == "FROG_PACK_1"), "BuyButton");
+        TheGame.Click(buy);
+        Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
+        TheGame.Click(buy);
+        Assert.Equal(frogs + 1, Player.Save.Frogs.Count);
+        Player.Save.Stats["MAX_FROGS"] = max;
+        Player.Settle();
+    }
+
+    [Fact]
     public void APendingFrogOpensIntoTheTankAndGrowsUpWithQualitiesAndIncome()
     {
         Player.Save.CurrentGold += 10;

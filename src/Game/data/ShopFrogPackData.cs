@@ -44,8 +44,8 @@ public partial class ShopFrogPackData : Resource
 		return (StartingFrogPrice *
 		        GlobalDataManager.GetRarityByFrogSave(frogSave).FrogPriceMultiplier *
 		        GlobalDataManager.GetFrogDataFromFrogSave(frogSave).PriceOffsetMultiplier *
-		        GlobalDataManager.GetHighestQualityByFrogSave(frogSave).FrogSellValueMultiplier +
-		        GlobalCurrentRunManager.SaveData.Stats["FROG_SELL_MULTI"] / 100d);
+		        GlobalDataManager.GetHighestQualityByFrogSave(frogSave).FrogSellValueMultiplier *
+		        (1 + GlobalCurrentRunManager.SaveData.Stats["FROG_SELL_MULTI"] / 100d));
 	}
 
 	/// <summary>
@@ -55,7 +55,7 @@ public partial class ShopFrogPackData : Resource
 	{
 		return (StartingBabyFrogPrice *
 		        GlobalDataManager.GetRarityByFrogSave(frogSaveData).FrogPriceMultiplier *
-		        GlobalDataManager.GetFrogDataFromFrogSave(frogSaveData).PriceOffsetMultiplier +
-		        GlobalCurrentRunManager.SaveData.Stats["FROG_SELL_MULTI"] / 100d);
+		        GlobalDataManager.GetFrogDataFromFrogSave(frogSaveData).PriceOffsetMultiplier *
+		        (1 + GlobalCurrentRunManager.SaveData.Stats["FROG_SELL_MULTI"] / 100d));
 	}
 }

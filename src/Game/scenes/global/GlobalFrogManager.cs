@@ -49,10 +49,10 @@ public partial class GlobalFrogManager : Node
     /// </summary>
     public static void CalculateCurrentTankTotalFrogs()
     {
-        // Counts only frogs in the world currently viewed, so the total changes when the viewed
-        // world changes, even if no frog was added or removed.
+        // Counts only spawned frogs in the world currently viewed, so the total changes when the
+        // viewed world changes, even if no frog was added or removed.
         CurrentTankFrogTotal =
-            GlobalCurrentRunManager.SaveData.Frogs.FindAll(p => p.WorldId == GlobalCurrentRunManager.CurrentlyViewedWorld)
+            GlobalCurrentRunManager.SaveData.Frogs.FindAll(p => p.WorldId == GlobalCurrentRunManager.CurrentlyViewedWorld && !p.Pending)
                 .Count;
     }
 
@@ -98,8 +98,8 @@ public partial class GlobalFrogManager : Node
         // Calculate baby sell price
         frogSaveData.BabySellPrice = packData.GetBabyFrogPrice(frogSaveData);
 
-        // The frog goes into the save list at once while still pending, so it is saved and counted
-        // in tank totals before it spawns.
+        // The frog goes into the save list at once while still pending, so it is saved before it
+        // spawns; IsPackOverAmount counts it through PendingFrogs until then.
         GlobalCurrentRunManager.SaveData.Frogs.Add(frogSaveData);
 
         PendingFrogs.Add(frogSaveData);
@@ -205,6 +205,8 @@ public partial class GlobalFrogManager : Node
 
         CalculateCurrentTankTotalFrogs();
         Instance.EmitSignal(SignalName.FrogRemoved, frogSaveData.Id);
+        // The deleted timer leaves the map only now, since the removed frog's entity unhooks from it.
+        FrogTimers.Remove(frogSaveData.Id);
 
         // Keeps the player from being stuck with no frogs and too little gold to buy one by
         // queuing a free frog.

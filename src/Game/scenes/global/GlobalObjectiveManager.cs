@@ -104,7 +104,7 @@ public partial class GlobalObjectiveManager : Node {
     }
 
 	internal static void DisplayBreedingComplete(BreedingSaveData breedingSaveData) {
-        GlobalCurrentRunManager.UI.AddObjectivePopup(GlobalDataManager.ObjectiveDataRaw["BREEDING_UNLOCKED"]);
+        GlobalCurrentRunManager.UI.AddObjectivePopup(GlobalDataManager.ObjectiveDataRaw["BREEDING_COMPLETE"]);
         
     }
 }
