@@ -21,6 +21,6 @@ public static class PackedSceneExtension
 	{
 		T n = scene.InstanceOrFree<T>();
 		action(n);
-		n.QueueFree();
+		n?.QueueFree();
 	}
 }

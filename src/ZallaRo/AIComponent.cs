@@ -182,11 +182,22 @@ public partial class AIComponent : Node
         }
     }
 
+    // A stop asked for while scoring ends here when the round starts no task.
+    private void StopIfWaiting()
+    {
+        if (WaitingToStop)
+        {
+            EmitSignal(SignalName.TasksStopped);
+            WaitingToStop = false;
+        }
+    }
+
     private void StartHighestUtilityTask()
     {
         if (CurrentTasks.Count == 0)
         {
             CurrentlyCheckingTasks = false;
+            StopIfWaiting();
             return;
         }
 
@@ -206,6 +217,7 @@ public partial class AIComponent : Node
         if (taskWithHighestUtility.UtilityScore == 0)
         {
             CurrentlyCheckingTasks = false;
+            StopIfWaiting();
             return;
         }
 

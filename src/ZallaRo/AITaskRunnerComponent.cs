@@ -15,12 +15,12 @@ namespace ZallaRo
             // Each task gets a fresh runner instantiated from its scene; a second StartTask before
             // the first finishes replaces the reference without unsubscribing or freeing the old
             // runner.
-            CurrentAITaskRunner = currentAITask.TaskData.Runner.Instantiate<AITaskRunner>();
+            AITaskRunner runner = CurrentAITaskRunner = currentAITask.TaskData.Runner.Instantiate<AITaskRunner>();
             // Subscribe before Initialize and AddChild so a runner that finishes immediately still
-            // reports back.
+            // reports back; the local keeps it for AddChild after such a finish clears the field.
             CurrentAITaskRunner.TaskFinished += CurrentTaskFinished;
             CurrentAITaskRunner.Initialize(currentAITask, Entity);
-            AddChild(CurrentAITaskRunner);
+            AddChild(runner);
         }
 
         public void ForceEndTask()
