@@ -7,7 +7,7 @@ namespace Game.data
     {
         public override void CheckIfAchievedOnStartup()
         {
-            if (GlobalObjectiveManager.IsObjectiveComplete("FIRST_FROG_GROWN"))
+            if (GlobalObjectiveManager.IsObjectiveComplete("FIRST_FROG_GROWN") && GlobalObjectiveManager.IsObjectiveComplete("TUTORIAL_SPAWN_FLY"))
             {
                 UnlockedFroggyMode();
             }

@@ -82,7 +82,7 @@ public partial class TongueComponent : Node2D
 		
 		// The end piece is pushed 30 units along the aim before tweening, matching the tween's
 		// start point so the tongue begins clear of the body rather than at the origin.
-		TongueEnd.GlobalPosition += Direction * 30;
+		TongueEnd.GlobalPosition = GlobalPosition + Direction * 30;
 
 		GlobalTweenFactory.DisposeProperly(Tween);
 		Tween = GlobalTweenFactory.Create();

@@ -85,10 +85,10 @@ namespace Game.scenes.global
 
 		public static void PlayFrogSound(FrogSaveData frogSaveData, Vector2 globalPosition, bool isPlayerControlled = false)
 		{
-			// Uncontrolled sounds are dropped once the live count exceeds three times
+			// Uncontrolled sounds are dropped once the live count reaches three times
 			// CroakDensity. With a density of 4 the limit is 12, so the thirteenth overlapping
 			// sound is skipped. Player-controlled sounds always bypass this cap.
-			if(!isPlayerControlled && CurrentCroakTotal > GlobalCurrentRunManager.SettingsSaveData.CroakDensity * 3.0f)
+			if(!isPlayerControlled && CurrentCroakTotal >= GlobalCurrentRunManager.SettingsSaveData.CroakDensity * 3.0f)
 			{
 				return;
 			}

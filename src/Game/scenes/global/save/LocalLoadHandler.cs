@@ -42,13 +42,13 @@ public partial class LocalLoadHandler : Godot.Node
 
         var file = Godot.FileAccess.Open("user://save_game.save", Godot.FileAccess.ModeFlags.Read);
         var saveData = file.GetAsText();
-        var jsonSerializer = new DataContractJsonSerializer(typeof(GameSaveData));
-        var ms = new MemoryStream(Encoding.UTF8.GetBytes(saveData));
-        // Malformed or non-matching JSON throws here, before the file is closed and before any
-        // completion signal.
-        var save = (GameSaveData)jsonSerializer.ReadObject(ms);
         file.Close();
         file.Dispose();
+        var jsonSerializer = new DataContractJsonSerializer(typeof(GameSaveData));
+        var ms = new MemoryStream(Encoding.UTF8.GetBytes(saveData));
+        // Malformed or non-matching JSON throws here, after the file is closed and before any
+        // completion signal.
+        var save = (GameSaveData)jsonSerializer.ReadObject(ms);
 
         // The loaded save replaces the current save data outright.
         GlobalCurrentRunManager.SaveData = save;

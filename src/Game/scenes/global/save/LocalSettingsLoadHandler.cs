@@ -28,15 +28,14 @@ public partial class LocalSettingsLoadHandler : Node
         
         Godot.FileAccess saveGame = Godot.FileAccess.Open("user://settings_save_game.save", Godot.FileAccess.ModeFlags.Read);
         string saveGameString = saveGame.GetAsText();
+        saveGame.Close();
+        saveGame.Dispose();
 
         DataContractJsonSerializer ser = new(typeof(SettingsSaveData));
         MemoryStream ms = new(Encoding.UTF8.GetBytes(saveGameString));
         // The text is re-encoded as UTF-8 bytes because the serializer reads from a stream, not a
         // string.
         SettingsSaveData newSettingsData = (SettingsSaveData)ser.ReadObject(ms);
-        
-        saveGame.Close();
-        saveGame.Dispose();
         
         GlobalCurrentRunManager.SettingsSaveData = newSettingsData;
         GD.Print("load local settings successful");

@@ -22,6 +22,10 @@ public partial class GoldUI : CanvasLayer
             GlobalCurrentRunManager.Instance.GoldChanged += GoldChangedEvent;           
             GlobalCurrentRunManager.GoldUI = this;
         }
+        else if (what == NotificationExitTree)
+        {
+            GlobalCurrentRunManager.Instance.GoldChanged -= GoldChangedEvent;
+        }
     }
     private void GoldChangedEvent(double amount)
     {

@@ -408,6 +408,7 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         PreviousInputHandler = GlobalInputManager.InputHandler;
         GlobalInputManager.SetInputHandler(this);
 		
+        GlobalTweenFactory.DisposeProperly(Tween);
         Tween = GlobalTweenFactory.Create();
         
 		// The content starts 700 pixels down and transparent, then slides up to margin 0 over 0.4s

@@ -106,6 +106,7 @@ public partial class FrogCard : BlobPanelContainer
 			GlobalEventManager.Ignore("DESELECT_FROG_BREEDING", GetInstanceId().ToString());
 
 			GlobalTimerFactory.DisposeProperly(SellTimer);
+			GlobalTimerFactory.DisposeProperly(BreedingTimer);
 
 			GlobalCurrentRunManager.Instance.BreedingStarted -= BreedingStarted;
 			GlobalCurrentRunManager.Instance.BreedingCompleted -= BreedingCompleted;
@@ -132,9 +133,9 @@ public partial class FrogCard : BlobPanelContainer
 			BreedingText.Visible = false;
 			MatedText.Visible = true;
 
-			SellButton.Visible = true;
-			LockButton.Visible = true;
-			MoveButton.Visible = true;
+			SellButton.Visible = !HideButtons;
+			LockButton.Visible = !HideButtons;
+			MoveButton.Visible = !HideButtons;
 		}
 	}
 

@@ -33,6 +33,11 @@ public partial class MoveFrogOption: BlobPanelContainer
       return;
     }
 
+    // The frog was already moved if the pop-up is fading out.
+    if (MoveFrogPopup.IsClosing) {
+      return;
+    }
+
     GlobalCurrentRunManager.UI.SpawnClickExplosionAtMouse(TankData.Color);
 
     // Full tanks still play the click effect but refuse the move and leave the pop-up open.

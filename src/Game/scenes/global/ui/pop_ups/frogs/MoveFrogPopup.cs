@@ -17,6 +17,7 @@ public partial class MoveFrogPopup: MarginContainer, IInputHandler
 
   private IInputHandler PreviousInputHandler;
   private Tween Tween;
+  internal bool IsClosing { get; private set; }
   [Node] protected PanelContainer Background;
   [Node] protected MarginContainer TweenContainer;
 
@@ -89,6 +90,10 @@ public partial class MoveFrogPopup: MarginContainer, IInputHandler
 
   public void StartDestroy()
   {
+    // A second Back or tank click while fading out does not close it again.
+    if (IsClosing) return;
+    IsClosing = true;
+
     // Kill the show tween first so it cannot fight the hide tween over the same properties.
     GlobalTweenFactory.DisposeProperly(Tween);
 

@@ -30,8 +30,8 @@ public partial class ShopFrogPackOption : MarginContainer
             FrogStatIncreasePercent.Visible = false;
 
             BuyButton.ButtonUp += BuyButtonPressed;
-            // Subscribed on every instantiation; the handler is detached once the pack unlocks,
-            // and on tree exit only while still locked.
+            // Subscribed on every instantiation; the handler is detached once the pack unlocks or
+            // is locked for demo, and on tree exit only while still locked.
             GlobalFrogManager.Instance.NewFrogType += NewFrogDiscovered;
         }
         else if (what == NotificationExitTree)
@@ -58,8 +58,9 @@ public partial class ShopFrogPackOption : MarginContainer
         if (GlobalFeatureManager.IsDemo() && Pack.FrogPackData.LockForDemo)
         {
             // Demo lock is permanent for this entry, so the buy handler is detached rather than
-            // guarded by IsDiscoveredFrogsLocked.
+            // guarded by IsDiscoveredFrogsLocked, and the discovery event is no longer needed.
             BuyButton.ButtonUp -= BuyButtonPressed;
+            GlobalFrogManager.Instance.NewFrogType -= NewFrogDiscovered;
 
             Title.Text = "[center]Locked for demo![/center]";
             Price.Text = string.Empty;

@@ -28,7 +28,7 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 		else if (what == NotificationExitTree && IsDiscoveredFrogsLocked)
 		{
 			// The frog event is only detached on exit while still locked, because UpdateButton
-			// already detaches it once the tank becomes available.
+			// already detaches it once the tank becomes available or is locked for demo.
 			GlobalFrogManager.Instance.NewFrogType -= NewFrogDiscovered;
 		}
 	}
@@ -61,6 +61,7 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 		if (GlobalFeatureManager.IsDemo() && TankData.LockForDemo)
 		{
 			BuyButton.ButtonUp -= BuyButtonPressed;
+			GlobalFrogManager.Instance.NewFrogType -= NewFrogDiscovered;
 			Title.Text = "[center]Locked for demo![/center]";
 			Price.Text = string.Empty;
 			Locked.Visible = true;

@@ -32,9 +32,8 @@ public partial class StatPackCard : BlobPanelContainer
             GlobalFrogManager.Instance.NewFrogType += NewFrogDiscovered;
         }
 
-        // The handler is detached only while still locked; a card that became unlocked keeps its
-        // subscription on the global manager.
-        if (what == NotificationPredelete && IsDiscoveredFrogsLocked)
+        // The handler is detached whether the card is locked, unlocked or locked for demo.
+        if (what == NotificationPredelete)
         {
             GlobalFrogManager.Instance.NewFrogType -= NewFrogDiscovered;
         }
