@@ -120,11 +120,7 @@ public partial class AIComponent : Node
         // Clear the current task
         CurrentlyDoingTask = null;
 
-        if(WaitingToStop)
-        {
-            EmitSignal(SignalName.TasksStopped);
-            WaitingToStop = false;
-        }
+        StopIfWaiting();
     }
 
     // Create a strategy instance from the task data and add it as a child
@@ -182,7 +178,7 @@ public partial class AIComponent : Node
         }
     }
 
-    // A stop asked for while scoring ends here when the round starts no task.
+    // A stop asked for ends here, after the current task or a round that starts no task.
     private void StopIfWaiting()
     {
         if (WaitingToStop)
