@@ -10,14 +10,14 @@ public partial class ExperienceHandler : Node
 	private double Experience;
 	private double XpScale;
 	private double XpNeededForNextLevel;
-	private double XPExponentialIncrease;
+	private double XpExponentialIncrease;
 	private double TotalExperience;
 
-	public void Setup(double initialExperience, double xPScale, double xPExponentialIncrease)
+	public void Setup(double initialExperience, double xpScale, double xpExponentialIncrease)
 	{
 		Level = 1;
-		XpScale = xPScale;
-		XPExponentialIncrease = xPExponentialIncrease;
+		XpScale = xpScale;
+		XpExponentialIncrease = xpExponentialIncrease;
 		Experience = initialExperience;
 		TotalExperience = initialExperience;
 		XpNeededForNextLevel = CalculateXpForNextLevel();
@@ -80,6 +80,6 @@ public partial class ExperienceHandler : Node
 	{
 		// Level 1 needs XpScale, and each level multiplies it by the increase. For example, 100
 		// and 1.5 give 100, 150, 225.
-		return XpScale * Math.Pow(XPExponentialIncrease, level-1);
+		return XpScale * Math.Pow(XpExponentialIncrease, level-1);
 	}
 }
