@@ -55,9 +55,7 @@ namespace ZallaRo
         {
             // Rounds to five significant digits through scientific notation, e.g. 123456789
             // becomes 1.2346E8, i.e. 123460000.
-            double formattedNumber = double.Parse(number.ToString("0.0000E0"));
-
-            return formattedNumber;
+            return double.Parse(number.ToString("0.0000E0"));
         }
 
         /// <summary>
