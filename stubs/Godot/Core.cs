@@ -28,13 +28,6 @@ namespace Godot
         public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class ScriptPathAttribute : Attribute
-    {
-        public string Path { get; }
-        public ScriptPathAttribute(string path) { Path = path; }
-    }
-
     public class GodotObject : IDisposable
     {
         public class SignalName { }

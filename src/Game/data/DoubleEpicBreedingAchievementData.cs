@@ -14,7 +14,7 @@ public partial class DoubleEpicBreedingAchievementData : AchievementData
 	public override void Listen()
 	{
 		// No check at start; the condition depends on a single breed event, not on saved totals.
-		GlobalEventManager.Listen("FROG_BREED", GetInstanceId().ToString(), new Action<IGameEvent>(FrogHasBreed));
+		GlobalEventManager.Listen("FROG_BREED", GetInstanceId().ToString(), FrogHasBreed);
 	}
 
 	private void FrogHasBreed(IGameEvent gameEvent)

@@ -27,7 +27,7 @@ public partial class EpicFrogAchievementData : AchievementData
 		}
 		else
 		{
-			GlobalEventManager.Listen("FROG_GROWN", GetInstanceId().ToString(), new Action<IGameEvent>(FrogHasGrown));
+			GlobalEventManager.Listen("FROG_GROWN", GetInstanceId().ToString(), FrogHasGrown);
 		}
 	}
 

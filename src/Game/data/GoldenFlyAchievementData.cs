@@ -17,7 +17,7 @@ public partial class GoldenFlyAchievementData : AchievementData
 
 	public override void Listen()
 	{
-		GlobalEventManager.Listen("EAT_GOLDEN_FLY", GetInstanceId().ToString(), new Action<IGameEvent>(GoldenFlyEaten));
+		GlobalEventManager.Listen("EAT_GOLDEN_FLY", GetInstanceId().ToString(), GoldenFlyEaten);
 	}
 
 	private void GoldenFlyEaten(IGameEvent obj)

@@ -52,7 +52,7 @@ namespace Game.scripts
                 // The bonus uses the ceiling of FROG_RARITY/100, so any value from 1 to 100
                 // doubles the weight. Example: weight 10, stat 150 gives 10 + 10*2 = 30.
                 weight += (int)(weight *
-                               (double)(Math.Ceiling(
+                               (Math.Ceiling(
 	                               GlobalCurrentRunManager.SaveData.Stats["FROG_RARITY"] / 100.0)));
             }
             

@@ -61,8 +61,8 @@ public partial class FrogVisualComponent : CanvasGroup
         // Crouch squash: with a DefaultScale of (1, 1) this tweens to (1.2, 0.667), wider by a
         // fifth and shorter by a third, over 0.75 seconds. JumpFullyCroached fires only when the
         // squash ends.
-        JumpTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, 0f - DefaultScale.Y / 3f), 0.75).SetTrans(Tween.TransitionType.Quart);
-        JumpTween.TweenCallback(Callable.From((Action)JumpFullyCroachedComplete));
+        JumpTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, -DefaultScale.Y / 3f), 0.75).SetTrans(Tween.TransitionType.Quart);
+        JumpTween.TweenCallback(Callable.From(JumpFullyCroachedComplete));
     }
     public void BeginSpawnFalling()
     {
@@ -90,7 +90,7 @@ public partial class FrogVisualComponent : CanvasGroup
         // Jump restores DefaultScale quickly; if it is called before the crouch ends, the crouch
         // callback is dropped with the old tween and JumpFullyCroached never fires.
         JumpTween.TweenProperty(Main, "scale", DefaultScale, 0.2f).SetTrans(Tween.TransitionType.Bounce);
-        JumpTween.TweenCallback(Callable.From((Action)JumpComplete));
+        JumpTween.TweenCallback(Callable.From(JumpComplete));
     }
     void JumpComplete()
     {
@@ -124,12 +124,12 @@ public partial class FrogVisualComponent : CanvasGroup
         CroakTween = GlobalTweenFactory.Create();
         // Squash, then back to rest, then the croak frame, then a stretch of a fifth on both axes
         // and back to rest. The whole run lasts 1.0 second, and CroakStarted fires 0.4 seconds in.
-        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, 0f - DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
+        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, -DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.2f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)SetCroakAnimation));
+        CroakTween.TweenCallback(Callable.From(SetCroakAnimation));
         CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, DefaultScale.Y / 5f), 0.35f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.25f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)CroakComplete));
+        CroakTween.TweenCallback(Callable.From(CroakComplete));
     }
     void SetCroakAnimation()
     {
@@ -147,9 +147,9 @@ public partial class FrogVisualComponent : CanvasGroup
         LickTween = GlobalTweenFactory.Create();
         // Both halves use lickDuration, so the mouth opens after twice that time: 0.4 seconds at
         // the default.
-        LickTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, 0f - DefaultScale.Y / 3f), (double)lickDuration).SetTrans(Tween.TransitionType.Bounce);
-        LickTween.TweenProperty(Main, "scale", DefaultScale, (double)lickDuration).SetTrans(Tween.TransitionType.Quart);
-        LickTween.TweenCallback(Callable.From((Action)LickOpenComplete));
+        LickTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, -DefaultScale.Y / 3f), lickDuration).SetTrans(Tween.TransitionType.Bounce);
+        LickTween.TweenProperty(Main, "scale", DefaultScale, lickDuration).SetTrans(Tween.TransitionType.Quart);
+        LickTween.TweenCallback(Callable.From(LickOpenComplete));
     }
     void LickOpenComplete()
     {
@@ -168,12 +168,12 @@ public partial class FrogVisualComponent : CanvasGroup
         // and their pending signals.
         GlobalTweenFactory.DisposeProperly(CroakTween);
         CroakTween = GlobalTweenFactory.Create();
-        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, 0f - DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
+        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, -DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.2f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)SetScreamAnimation));
+        CroakTween.TweenCallback(Callable.From(SetScreamAnimation));
         CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, DefaultScale.Y / 5f), 0.35f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.25f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)ScreamComplete));
+        CroakTween.TweenCallback(Callable.From(ScreamComplete));
     }
     internal void BeginBurpAnimation()
     {
@@ -182,12 +182,12 @@ public partial class FrogVisualComponent : CanvasGroup
         Main.Frame = 1;
         GlobalTweenFactory.DisposeProperly(CroakTween);
         CroakTween = GlobalTweenFactory.Create();
-        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, 0f - DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
+        CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, -DefaultScale.Y / 3f), 0.2f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.2f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)SetScreamAnimation));
+        CroakTween.TweenCallback(Callable.From(SetScreamAnimation));
         CroakTween.TweenProperty(Main, "scale", DefaultScale + new Vector2(DefaultScale.X / 5f, DefaultScale.Y / 5f), 0.35f).SetTrans(Tween.TransitionType.Bounce);
         CroakTween.TweenProperty(Main, "scale", DefaultScale, 0.25f).SetTrans(Tween.TransitionType.Bounce);
-        CroakTween.TweenCallback(Callable.From((Action)ScreamComplete));
+        CroakTween.TweenCallback(Callable.From(ScreamComplete));
     }
     void SetScreamAnimation()
     {

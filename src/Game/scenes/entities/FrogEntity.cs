@@ -46,7 +46,7 @@ namespace Game.scenes.entities
 		{
 			// Wiring runs on scene instantiation, before _Ready, so the [Node] fields are already
 			// set when the tongue signals are subscribed below.
-			if ((long)what == NotificationSceneInstantiated)
+			if (what == NotificationSceneInstantiated)
 			{
 				this.WireNodes();
 				// Dictionary.Add throws on a duplicate key, so this relies on the instantiation
@@ -57,7 +57,7 @@ namespace Game.scenes.entities
 				TongueComponent.FroggyModeHitEnemy += FroggyModeHitEnemy;
 
 				InputEvent += InputEventCaptured;
-			} else if ((long)what == NotificationExitTree)
+			} else if (what == NotificationExitTree)
 			{
 				// The breeding timer lives in a global manager, so the handler is removed on exit
 				// to stop a finished timer from calling back into a frog no longer in the tree.

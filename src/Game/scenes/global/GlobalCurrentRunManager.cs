@@ -10,7 +10,6 @@ using static Game.scenes.main.entities.World;
 
 namespace Game.scenes.@global;
 
-[ScriptPath("res://scenes/global/GlobalCurrentRunManager.cs")]
 public partial class GlobalCurrentRunManager : Node
 {
     public static string CurrentlyViewedWorld;

@@ -24,7 +24,7 @@ public partial class ObjectivePopup : MarginContainer, IInputHandler
 	public override void _Notification(int what)
 	{
 		// Trigger when the scene is instantiated.
-		if ((long)what == NotificationSceneInstantiated)
+		if (what == NotificationSceneInstantiated)
 		{
 			this.WireNodes();
 			// This popup takes input as soon as it is instantiated, before _Ready.

@@ -23,7 +23,7 @@ public partial class PendingFrogCard : BlobPanelContainer
     public override void _Notification(int what) {
         // Wiring runs at instantiation, before _Ready, so the [Node] fields are set before
         // anything else touches them.
-        if((long)what == NotificationSceneInstantiated) {
+        if(what == NotificationSceneInstantiated) {
             this.WireNodes();
             // ButtonUp fires on release, so a click opens the card only once the mouse is let go
             // over it.

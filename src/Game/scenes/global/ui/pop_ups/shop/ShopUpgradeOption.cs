@@ -27,13 +27,13 @@ public partial class ShopUpgradeOption : BlobPanelContainer
     /// </summary>
     public override void _Notification(int what)
     {
-        if ((long)what == NotificationSceneInstantiated)
+        if (what == NotificationSceneInstantiated)
         {
             this.WireNodes();
             BuyButton.ButtonUp += BuyButtonPressed;
             GlobalObjectiveManager.Instance.ObjectiveComplete += LeveledUp;
         }
-        else if ((long)what == NotificationExitTree)
+        else if (what == NotificationExitTree)
         {
             // Unsubscribes from the global manager so it doesn't call into a freed node.
             GlobalObjectiveManager.Instance.ObjectiveComplete -= LeveledUp;
@@ -121,8 +121,8 @@ public partial class ShopUpgradeOption : BlobPanelContainer
         Price.Visible = true;
 
         var purchaseCount = GlobalCurrentRunManager.SaveData.Upgrades[UpgradeData.Id];
-        var basePrice = (double)UpgradeData.Price;
-        var priceMultiplier = (double)UpgradeData.PriceIncreasePerPurchase;
+        var basePrice = UpgradeData.Price;
+        var priceMultiplier = UpgradeData.PriceIncreasePerPurchase;
 
         // Price grows geometrically with each purchase: a base of 100 with a multiplier of 1.5
         // costs 100, then 150, then 225. The stored value is the formatted one, so the amount
