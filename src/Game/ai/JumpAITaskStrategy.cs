@@ -39,13 +39,13 @@ namespace Game.ai
             double JumpDuration = (Random.NextDouble() * (MaxJumpDuration - MinJumpDuration)) + MinJumpDuration;
             
             // Select Jump Direction
-            float Angle = FrogEntity.GlobalPosition.X;
+            float PositionX = FrogEntity.GlobalPosition.X;
             double UpMultiplier = ExtraUpMultiplier;
             JumpDirection JumpDirection;
             
             // A frog left of X = 0 mostly jumps right and any other mostly jumps left, leaning
             // toward the middle.
-            if (Angle < 0)
+            if (PositionX < 0)
             {
                 if (Random.Next(0, 100) < JumpProbability)
                 {
@@ -69,15 +69,15 @@ namespace Game.ai
             }
 
             // Normal Angle
-            float ThreeFourthsPi = Mathf.Pi;
-            float FourthPi = Mathf.Pi / 2;
-            // With ThreeFourthsPi = Pi and FourthPi = Pi/2, this band runs from 3Pi/4 to 5Pi/4.
-            float QuarterAroundLeft = ThreeFourthsPi - (FourthPi) / 2;
-            float QuarterAroundBottom = ThreeFourthsPi + (FourthPi) / 2;
-            float QuarterAroundTop = ThreeFourthsPi + (FourthPi) / 2;
-            float QuarterAroundTopLeft = ThreeFourthsPi + 3 * FourthPi / 2;
-            float QuarterAroundTopRight = ThreeFourthsPi - 3 * FourthPi / 2;
-            float QuarterAroundRight = ThreeFourthsPi - (FourthPi) / 2;
+            float FrogUpRotation = Mathf.Pi;
+            float JoinedArea = Mathf.Pi / 2;
+            // With FrogUpRotation = Pi and JoinedArea = Pi/2, this band runs from 3Pi/4 to 5Pi/4.
+            float QuarterAroundLeft = FrogUpRotation - (JoinedArea) / 2;
+            float QuarterAroundBottom = FrogUpRotation + (JoinedArea) / 2;
+            float QuarterAroundTop = FrogUpRotation + (JoinedArea) / 2;
+            float QuarterAroundTopLeft = FrogUpRotation + 3 * JoinedArea / 2;
+            float QuarterAroundTopRight = FrogUpRotation - 3 * JoinedArea / 2;
+            float QuarterAroundRight = FrogUpRotation - (JoinedArea) / 2;
 
             // Rotating the normal angle by Pi/2 puts flat ground near Pi, inside the first band.
             float NormalAngle = FrogEntity.GetFloorNormal().Angle() + Mathf.Pi / 2;

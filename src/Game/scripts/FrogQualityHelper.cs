@@ -17,7 +17,7 @@ namespace Game.scripts
             public double AccumulatedWeight;
         }
 
-        private List<QualityEntry> AvailableFrogs = new List<QualityEntry>();
+        private List<QualityEntry> AvailableQualities = new List<QualityEntry>();
         private int AccumulatedWeight = 0;
 
         private List<QualityData> QualityDatas = new List<QualityData>();
@@ -33,12 +33,12 @@ namespace Game.scripts
         public void Calculate()
         {
             AccumulatedWeight = 0;
-            AvailableFrogs.Clear();
+            AvailableQualities.Clear();
 
             foreach (QualityData quality in QualityDatas)
             {
                 AccumulatedWeight += quality.Weight;
-                AvailableFrogs.Add(new QualityEntry() { Quality = quality, AccumulatedWeight = AccumulatedWeight });
+                AvailableQualities.Add(new QualityEntry() { Quality = quality, AccumulatedWeight = AccumulatedWeight });
             }
         }
 
@@ -53,7 +53,7 @@ namespace Game.scripts
             // Example: weights 70, 25, 5 give totals 70, 95, 100, so a roll of 80 picks the second
             // quality.
             double cumulativeWeight = random.NextDouble() * AccumulatedWeight;
-            foreach (QualityEntry entry in AvailableFrogs)
+            foreach (QualityEntry entry in AvailableQualities)
             {
                 if (entry.AccumulatedWeight >= cumulativeWeight)
                 {

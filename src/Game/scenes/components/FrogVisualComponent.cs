@@ -226,14 +226,14 @@ public partial class FrogVisualComponent : CanvasGroup
     }
     public void AddShine()
     {
-        float num = 1.5f;
+        float shineDuration = 1.5f;
         // SetLoops(0) makes the shine repeat without end; Destroy is what stops it.
         ShineTween = GlobalTweenFactory.Create().SetLoops(0);
         // Steps run in order: the shine sweeps to 1 over 1.5 seconds, holds shine_size for 1.125
         // seconds, sweeps back, and holds the size again, for 5.25 seconds per loop.
-        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_progress", 1.0, num).SetTrans(Tween.TransitionType.Sine).SetEase(Tween.EaseType.In);
-        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_size", 0.05, num * 0.75).SetTrans(Tween.TransitionType.Cubic).SetEase(Tween.EaseType.In);
-        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_progress", 0.0, num).SetTrans(Tween.TransitionType.Sine).SetEase(Tween.EaseType.Out);
-        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_size", 0.05, num * 0.75).SetTrans(Tween.TransitionType.Cubic).SetEase(Tween.EaseType.Out);
+        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_progress", 1.0, shineDuration).SetTrans(Tween.TransitionType.Sine).SetEase(Tween.EaseType.In);
+        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_size", 0.05, shineDuration * 0.75).SetTrans(Tween.TransitionType.Cubic).SetEase(Tween.EaseType.In);
+        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_progress", 0.0, shineDuration).SetTrans(Tween.TransitionType.Sine).SetEase(Tween.EaseType.Out);
+        ShineTween.TweenProperty(Main.Material, "shader_parameter/shine_size", 0.05, shineDuration * 0.75).SetTrans(Tween.TransitionType.Cubic).SetEase(Tween.EaseType.Out);
     }
 }

@@ -237,21 +237,21 @@ public partial class GlobalCurrentRunManager : Node
             {
                 // Example: 300 seconds left and 500 seconds away gives -200, so the frog becomes
                 // an adult and is paid for the 200 seconds after that.
-                var newTimerLeftText = frog.TimeLeftUntilGrown - secondsPassed;
-                if (newTimerLeftText <= 0)
+                var newTimeLeft = frog.TimeLeftUntilGrown - secondsPassed;
+                if (newTimeLeft <= 0)
                 {
                     totalFrogsGrown++;
                     //grown the frog, give it some money
                     GlobalFrogManager.MakeFrogAdult(frog);
 
                     //gives gold for 1 grow time since this should be the same and frog is destroyed
-                    totalEarned += GetIncomeOverTime(frog) / 60 * Math.Abs(newTimerLeftText);
+                    totalEarned += GetIncomeOverTime(frog) / 60 * Math.Abs(newTimeLeft);
 
                 }
                 else
                 {
                     //stil growing, lets set the new time
-                    frog.TimeLeftUntilGrown = newTimerLeftText;
+                    frog.TimeLeftUntilGrown = newTimeLeft;
                 }
             }
 
@@ -261,13 +261,13 @@ public partial class GlobalCurrentRunManager : Node
         {
             // Finished breedings are set to one second instead of completing here, so their normal
             // timers finish them on the next tick.
-            var newTimerLeftText = breeding.Value.TimeLeftUntilCompleted - secondsPassed;
-            if (newTimerLeftText <= 0)
+            var newTimeLeft = breeding.Value.TimeLeftUntilCompleted - secondsPassed;
+            if (newTimeLeft <= 0)
             {
                 //make it complete in one second
-                newTimerLeftText = 1;
+                newTimeLeft = 1;
             }
-            breeding.Value.TimeLeftUntilCompleted = newTimerLeftText;
+            breeding.Value.TimeLeftUntilCompleted = newTimeLeft;
         }
 
 

@@ -101,11 +101,11 @@ namespace Game.scenes.global
 
         internal static void AddAchievements()
         {
-            foreach (var frog in GlobalDataManager.AchievementDataRaw)
+            foreach (var achievement in GlobalDataManager.AchievementDataRaw)
             {
-                if (!GlobalCurrentRunManager.SaveData.Achievements.ContainsKey(frog.Key))
+                if (!GlobalCurrentRunManager.SaveData.Achievements.ContainsKey(achievement.Key))
                 {
-                    GlobalCurrentRunManager.SaveData.Achievements.Add(frog.Key, false);
+                    GlobalCurrentRunManager.SaveData.Achievements.Add(achievement.Key, false);
                 }
             }
         }

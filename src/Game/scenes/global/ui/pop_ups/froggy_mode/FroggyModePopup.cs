@@ -147,28 +147,28 @@ public partial class FroggyModePopup : MarginContainer
 
         SetFrogName();
 
-        foreach (var qualities in FrogSaveData.Qualities)
+        foreach (var quality in FrogSaveData.Qualities)
         {
-            var qualityDataRaw = GlobalDataManager.QualityDataRaw[qualities.QualityId];
+            var qualityDataRaw = GlobalDataManager.QualityDataRaw[quality.QualityId];
             var qualityStatBonus = QualityBonusScene.Instantiate<RichTextLabel>();
             qualityStatBonus.Text = $"[center]{qualityDataRaw.Name}[/center]";
             qualityStatBonus.Modulate = qualityDataRaw.Color * 1.2f;
 
-            var qualityStatDataRaw = GlobalDataManager.QualityStatDataRaw[qualities.QualityType];
+            var qualityStatDataRaw = GlobalDataManager.QualityStatDataRaw[quality.QualityType];
 
             if (qualityStatDataRaw.IsCurrency)
             {
-                qualityStatBonus.Text = $"[center]+${GlobalDoubleFormatter.DisplayFormat(qualities.QualityValue)} {qualityStatDataRaw.Name}[/center]";
+                qualityStatBonus.Text = $"[center]+${GlobalDoubleFormatter.DisplayFormat(quality.QualityValue)} {qualityStatDataRaw.Name}[/center]";
             }
             else if (qualityStatDataRaw.IsPercent)
             {
                 // The percent and flat values are truncated toward zero for display, so 12.9 shows
                 // as 12. Only currency values go through the formatter.
-                qualityStatBonus.Text = $"[center]+{(int)qualities.QualityValue}% {qualityStatDataRaw.Name}[/center]";
+                qualityStatBonus.Text = $"[center]+{(int)quality.QualityValue}% {qualityStatDataRaw.Name}[/center]";
             }
             else
             {
-                qualityStatBonus.Text = $"[center]+{(int)qualities.QualityValue} {qualityStatDataRaw.Name}[/center]";
+                qualityStatBonus.Text = $"[center]+{(int)quality.QualityValue} {qualityStatDataRaw.Name}[/center]";
             }
 
             FrogStatContainer.AddChild(qualityStatBonus);
@@ -176,8 +176,8 @@ public partial class FroggyModePopup : MarginContainer
 
         // The FROG_INCOME stat is a percentage bonus on top of base income. For example, a base of
         // 10 with a stat of 25 gives 10 × 1.25 = 12.5 per minute.
-        double incomeConsider = (GlobalCurrentRunManager.GetIncomeOverTime(FrogSaveData) * (1d + GlobalCurrentRunManager.SaveData.Stats["FROG_INCOME"] / 100d));
-        FrogIncomePerMinute.Text = "[center]$" + GlobalDoubleFormatter.DisplayFormat(incomeConsider) + " per minute[/center]";
+        double incomePerMinute = (GlobalCurrentRunManager.GetIncomeOverTime(FrogSaveData) * (1d + GlobalCurrentRunManager.SaveData.Stats["FROG_INCOME"] / 100d));
+        FrogIncomePerMinute.Text = "[center]$" + GlobalDoubleFormatter.DisplayFormat(incomePerMinute) + " per minute[/center]";
 
         ExperienceBar.Value = ExperienceBar.MaxValue;
         ExperienceText.Text = $"[center]{GlobalDoubleFormatter.DisplayFormat(ExperienceBar.MaxValue)}/{GlobalDoubleFormatter.DisplayFormat(ExperienceBar.MaxValue)} xp[/center]";

@@ -261,7 +261,7 @@ public partial class FrogCard : BlobPanelContainer
 		// arms the timer, the second sells.
 		if (!FirstSellClick)
 		{
-			SellButton.Modulate = new Color("d74646") * 1.2f;;
+			SellButton.Modulate = new Color("d74646") * 1.2f;
 			FirstSellClick = true;
 
 			SellTimer = GlobalTimerFactory.CreateTimer(3f);
@@ -375,43 +375,43 @@ public partial class FrogCard : BlobPanelContainer
 		// empty.
 		if (Frog.FrogSaveData.PendingQualities.Count > 0)
 		{
-			foreach (FrogSaveQuality qu in Frog.FrogSaveData.PendingQualities)
+			foreach (FrogSaveQuality qualitySave in Frog.FrogSaveData.PendingQualities)
 			{
-				RichTextLabel qualityItemInput = QualityBonusScene.Instantiate<RichTextLabel>();
+				RichTextLabel qualityLabel = QualityBonusScene.Instantiate<RichTextLabel>();
 
-				qualityItemInput.Text = "[center]???[/center]";
+				qualityLabel.Text = "[center]???[/center]";
 
-				QualityStatData stat = GlobalDataManager.QualityStatDataRaw[qu.QualityType];
-				QualityData q = GlobalDataManager.QualityDataRaw[qu.QualityId];
+				QualityStatData stat = GlobalDataManager.QualityStatDataRaw[qualitySave.QualityType];
+				QualityData quality = GlobalDataManager.QualityDataRaw[qualitySave.QualityId];
 
-				qualityItemInput.Modulate = q.Color * 1.2f;
+				qualityLabel.Modulate = quality.Color * 1.2f;
 
 				if (stat.IsCurrency)
 				{
-					qualityItemInput.Text = $"[center]+$??? {stat.Name}[/center]";
+					qualityLabel.Text = $"[center]+$??? {stat.Name}[/center]";
 				}
 				else if (stat.IsPercent)
 				{
-					qualityItemInput.Text = $"[center]+???% {stat.Name}[/center]";
+					qualityLabel.Text = $"[center]+???% {stat.Name}[/center]";
 				}
 				else
 				{
-					qualityItemInput.Text = $"[center]+??? {stat.Name}[/center]";
+					qualityLabel.Text = $"[center]+??? {stat.Name}[/center]";
 				}
 
-				QualityBonusContainer.AddChild(qualityItemInput);
-				BabyQualities.Add(qualityItemInput);
+				QualityBonusContainer.AddChild(qualityLabel);
+				BabyQualities.Add(qualityLabel);
 			}
 
 		}
 		else
 		{
-			RichTextLabel qualityItemInput = QualityBonusScene.Instantiate<RichTextLabel>();
+			RichTextLabel qualityLabel = QualityBonusScene.Instantiate<RichTextLabel>();
 
-			qualityItemInput.Text = "[center]???[/center]";
-			QualityBonusContainer.AddChild(qualityItemInput);
+			qualityLabel.Text = "[center]???[/center]";
+			QualityBonusContainer.AddChild(qualityLabel);
 			
-			BabyQualities.Add(qualityItemInput);
+			BabyQualities.Add(qualityLabel);
 		}
 
 		SellPrice.Text = $"${GlobalDoubleFormatter.DisplayFormat(Frog.FrogSaveData.BabySellPrice)}";
@@ -466,9 +466,9 @@ public partial class FrogCard : BlobPanelContainer
 		// visible in the container.
 		if (BabyQualities.Count > 0)
 		{
-			foreach (RichTextLabel qualityItemInput in BabyQualities.ToList())
+			foreach (RichTextLabel qualityLabel in BabyQualities.ToList())
 			{
-				qualityItemInput.QueueFree();
+				qualityLabel.QueueFree();
 			}
 
 			BabyQualities.Clear();
@@ -476,33 +476,33 @@ public partial class FrogCard : BlobPanelContainer
 
 		FrogName.Text = $"[center]{GlobalDataManager.GetFrogDataFromFrogSave(Frog.FrogSaveData).Name}[/center]";
 
-		foreach (FrogSaveQuality qu in Frog.FrogSaveData.Qualities)
+		foreach (FrogSaveQuality qualitySave in Frog.FrogSaveData.Qualities)
 		{
-			QualityData q = GlobalDataManager.QualityDataRaw[qu.QualityId];
+			QualityData quality = GlobalDataManager.QualityDataRaw[qualitySave.QualityId];
 
-			RichTextLabel qualityItemInput = QualityBonusScene.Instantiate<RichTextLabel>();
+			RichTextLabel qualityLabel = QualityBonusScene.Instantiate<RichTextLabel>();
 
-			qualityItemInput.Text = $"[center]{q.Name}[/center]";
-			qualityItemInput.Modulate = q.Color * 1.2f;		
+			qualityLabel.Text = $"[center]{quality.Name}[/center]";
+			qualityLabel.Modulate = quality.Color * 1.2f;		
 
-			QualityStatData stat = GlobalDataManager.QualityStatDataRaw[qu.QualityType];
+			QualityStatData stat = GlobalDataManager.QualityStatDataRaw[qualitySave.QualityType];
 
 			if (stat.IsCurrency)
 			{
-				qualityItemInput.Text = $"[center]+${GlobalDoubleFormatter.DisplayFormat(qu.QualityValue)} {stat.Name}[/center]";
+				qualityLabel.Text = $"[center]+${GlobalDoubleFormatter.DisplayFormat(qualitySave.QualityValue)} {stat.Name}[/center]";
 			}
 			else if (stat.IsPercent)
 			{
 				// Percent and flat stats are truncated to whole numbers for display; currency
 				// keeps the formatter's output.
-				qualityItemInput.Text = $"[center]+{(int)qu.QualityValue}% {stat.Name}[/center]";
+				qualityLabel.Text = $"[center]+{(int)qualitySave.QualityValue}% {stat.Name}[/center]";
 			}
 			else
 			{
-				qualityItemInput.Text = $"[center]+{(int)qu.QualityValue} {stat.Name}[/center]";
+				qualityLabel.Text = $"[center]+{(int)qualitySave.QualityValue} {stat.Name}[/center]";
 			}
 
-			QualityBonusContainer.AddChild(qualityItemInput);
+			QualityBonusContainer.AddChild(qualityLabel);
 		}
 
 		IncomePerDay.Text = $"[center]${GlobalDoubleFormatter.DisplayFormat(GlobalCurrentRunManager.GetIncomeOverTime(Frog.FrogSaveData) * (1 + GlobalCurrentRunManager.SaveData.Stats["FROG_INCOME"] / 100d))} per minute[/center]";

@@ -46,17 +46,17 @@ public partial class PendingFrogCard : BlobPanelContainer
 			FrogTexture.Modulate = new Color("000000bc");
 
 		}
-		Color Rarity = GlobalDataManager.GetRarityByFrogSave(FrogSaveData).Color;
+		Color rarityColor = GlobalDataManager.GetRarityByFrogSave(FrogSaveData).Color;
 	
-		ChangeColor(Rarity);
+		ChangeColor(rarityColor);
 	}
 
 	private void FrogPressed() {
-		var NewNode = ClickedPendingFrogScene.Instantiate<ClickedPendingFrogExplosion>();
-        NewNode.Modulate = GlobalDataManager.GetRarityByFrogSave(FrogSaveData).Color;
+		var explosion = ClickedPendingFrogScene.Instantiate<ClickedPendingFrogExplosion>();
+        explosion.Modulate = GlobalDataManager.GetRarityByFrogSave(FrogSaveData).Color;
         // Set before AddChild, so the burst spawns at the cursor.
-        NewNode.GlobalPosition = GetGlobalMousePosition();
-        GlobalCurrentRunManager.UI.PopupUI.AddChild(NewNode);
+        explosion.GlobalPosition = GetGlobalMousePosition();
+        GlobalCurrentRunManager.UI.PopupUI.AddChild(explosion);
         GlobalSoundManager.PlayUIClicked();
 		EmitSignal(SignalName.ButtonPressed);
 		GlobalEventManager.Raise("PENDING_FROG_OPENED", new PendingFrogOpenedEvent());

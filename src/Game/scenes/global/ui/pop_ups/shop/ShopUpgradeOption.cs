@@ -31,16 +31,16 @@ public partial class ShopUpgradeOption : BlobPanelContainer
         {
             this.WireNodes();
             BuyButton.ButtonUp += BuyButtonPressed;
-            GlobalObjectiveManager.Instance.ObjectiveComplete += LeveledUp;
+            GlobalObjectiveManager.Instance.ObjectiveComplete += ObjectiveCompleted;
         }
         else if (what == NotificationExitTree)
         {
             // Unsubscribes from the global manager so it doesn't call into a freed node.
-            GlobalObjectiveManager.Instance.ObjectiveComplete -= LeveledUp;
+            GlobalObjectiveManager.Instance.ObjectiveComplete -= ObjectiveCompleted;
         }
     }
 
-    private void LeveledUp(string objectiveID)
+    private void ObjectiveCompleted(string objectiveID)
     {
         // Only SELL_FROG matters, as that objective ends the tutorial lock.
         if (objectiveID == "SELL_FROG")

@@ -114,10 +114,10 @@ public partial class StatPackCard : BlobPanelContainer
         // Frogs are listed by ascending rarity Order.
         var frogs = GlobalDataManager.Packs[PackData.Id].AvailableFrogs.ToList().OrderBy(p => GlobalDataManager.GetRarityByFrogData(p.Frog).Order);
 
-        foreach (var frogId in frogs)
+        foreach (var frogEntry in frogs)
         {
             var frogIcon = StatFrogIconScene.Instantiate<StatFrogIcon>();
-            frogIcon.FrogData = frogId.Frog;
+            frogIcon.FrogData = frogEntry.Frog;
             FrogHolder.AddChild(frogIcon);
         }
     }
