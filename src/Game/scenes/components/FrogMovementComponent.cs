@@ -57,6 +57,6 @@ public partial class FrogMovementComponent : Node
     
     public FrogMovementComponent()
     {
-        Gravity = (float)ProjectSettings.GetSetting("physics/2d/default_gravity");;
+        Gravity = (float)ProjectSettings.GetSetting("physics/2d/default_gravity");
     }
 }

@@ -49,7 +49,7 @@ public partial class GlobalPopupManager : Node
     static public CurrentFrogsPopup CurrentFrogsPopup;
     static public BreedingPopup BreedingPopup;
     static public ShopPopup ShopPopup;
-    static public global::Game.scenes.@global.ui.StatsPopup StatsPopup;
+    static public StatsPopup StatsPopup;
     /// <summary>
     /// This is a one-shot flag that is consumed by the next PopupClosed call.
     /// </summary>
@@ -162,7 +162,7 @@ public partial class GlobalPopupManager : Node
             StatsPopup = null;
         }
         
-        StatsPopup = Instance.StatsScene.Instantiate<global::Game.scenes.@global.ui.StatsPopup>();
+        StatsPopup = Instance.StatsScene.Instantiate<StatsPopup>();
         StatsPopup.Visible = false;
         StatsPopup.Closed += PopupClosed;
         Instance.PopupUI.AddChild(StatsPopup);

@@ -63,7 +63,7 @@ public partial class CatchupPopup : MarginContainer, IInputHandler
             FrogsGrownText.Text = $"[center]{GrownFrogs} frogs have fully grown![/center]";
         }
         MoneyEarnedText.Text = "[center]While away your frogs earned " +
-            $"\r\n{'$'}{GlobalDoubleFormatter.DisplayFormat(MoneyEarned)}" +
+            $"\r\n${GlobalDoubleFormatter.DisplayFormat(MoneyEarned)}" +
             "![/center]";
     }
 

@@ -80,15 +80,13 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         // Each sort reorders the existing cards in place with MoveChild; no card is recreated.
         // Cards are assumed to be children of FrogHolder, as AddFrog puts them there.
         var frogCards = GlobalFrogManager.FrogCards.Values.ToList();
-        var qualityOrderedFrogs = frogCards.ToList().OrderByDescending(p =>
+        var qualityOrderedFrogs = frogCards.OrderByDescending(p =>
         {
             // Cards are ordered by the first quality's type. Frogs with no qualities give null,
             // and OrderByDescending places null last.
             return p.Frog.FrogSaveData.Qualities.FirstOrDefault()?.QualityType;
         }).ToList();
 
-        qualityOrderedFrogs = qualityOrderedFrogs.ToList();
-        
         for (int i = 0; i < qualityOrderedFrogs.Count; i++)
         {
             FrogHolder.MoveChild(qualityOrderedFrogs[i], i);
@@ -101,7 +99,7 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         
         var frogCards = GlobalFrogManager.FrogCards.Values.ToList();        
         
-        var qualityOrderedFrogs = frogCards.ToList().OrderByDescending(p =>
+        var rarityOrderedFrogs = frogCards.OrderByDescending(p =>
         {
             // Cards are ordered by rarity, with ties broken by highest quality. The quality sort
             // below uses the same two keys in the reverse order.
@@ -112,11 +110,9 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
             return quality.Order;
         }).ToList();
 
-        qualityOrderedFrogs = qualityOrderedFrogs.ToList();
-        
-        for (int i = 0; i < qualityOrderedFrogs.Count; i++)
+        for (int i = 0; i < rarityOrderedFrogs.Count; i++)
         {
-            FrogHolder.MoveChild(qualityOrderedFrogs[i], i);
+            FrogHolder.MoveChild(rarityOrderedFrogs[i], i);
         }       
     }
     
@@ -126,7 +122,7 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         
         var frogCards = GlobalFrogManager.FrogCards.Values.ToList();        
         
-        var qualityOrderedFrogs = frogCards.ToList().OrderByDescending(p =>
+        var qualityOrderedFrogs = frogCards.OrderByDescending(p =>
         {
             var quality = GlobalDataManager.GetHighestQualityByFrogSave(p.Frog.FrogSaveData);
             return quality.Order;
@@ -135,8 +131,6 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
             return GlobalDataManager.GetRarityByFrogSave(p.Frog.FrogSaveData).Order;
         }).ToList();
 
-        qualityOrderedFrogs = qualityOrderedFrogs.ToList();
-        
         for (int i = 0; i < qualityOrderedFrogs.Count; i++)
         {
             FrogHolder.MoveChild(qualityOrderedFrogs[i], i);
@@ -148,7 +142,7 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         GlobalCurrentRunManager.UI.SpawnClickExplosionAtMouse(new Color(1,1,1,1)); 
         
         var frogCards = GlobalFrogManager.FrogCards.Values.ToList();        
-        var ordedFrogs = frogCards.ToList().OrderByDescending(p =>
+        var ordedFrogs = frogCards.OrderByDescending(p =>
         {
             // Frogs still growing count as 0 income, so they sink below every adult with positive
             // income.
@@ -158,8 +152,6 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
                 return GlobalCurrentRunManager.GetIncomeOverTime(p.Frog.FrogSaveData);
         }).ToList();
 
-        ordedFrogs = ordedFrogs.ToList();
-        
         for (int i = 0; i < ordedFrogs.Count; i++)
         {
             FrogHolder.MoveChild(ordedFrogs[i], i);
@@ -171,7 +163,7 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         GlobalCurrentRunManager.UI.SpawnClickExplosionAtMouse(new Color(1,1,1,1)); 
         
         var frogCards = GlobalFrogManager.FrogCards.Values.ToList();        
-        var ordedFrogs = frogCards.ToList().OrderByDescending(p =>
+        var ordedFrogs = frogCards.OrderByDescending(p =>
             {
                 // Cards are ordered by adult sell price, with ties broken by baby sell price. This
                 // ignores whether the frog is grown.
@@ -180,8 +172,6 @@ public partial class CurrentFrogsPopup : MarginContainer, IInputHandler
         {
             return p.Frog.FrogSaveData.BabySellPrice;
         }).ToList();
-        
-        ordedFrogs = ordedFrogs.ToList();
         
         for (int i = 0; i < ordedFrogs.Count; i++)
         {

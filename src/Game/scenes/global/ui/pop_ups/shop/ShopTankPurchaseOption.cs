@@ -48,8 +48,7 @@ public partial class ShopTankPurchaseOption : BlobPanelContainer
 			int count = GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
 			// With 10 required and 7 discovered this reads "Discover 3 more frogs".
 			Title.Text = $"[center]Discover {TankData.FrogsDiscovered - count} more frogs[/center]";
-			int frogscout = GlobalCurrentRunManager.SaveData.DiscoveredFrogs.Values.Where(p => p is not null).Count();
-			if (frogscout >= TankData.FrogsDiscovered)
+			if (count >= TankData.FrogsDiscovered)
 			{
 				GlobalObjectiveManager.DisplayTankUnlocked();
 				UpdateButton();
